@@ -1,0 +1,12 @@
+namespace meedit60
+{
+	/// <summary>
+	/// Has no members beyond an empty parameterless constructor.
+	/// </summary>
+	internal class MatchAlgorithms
+	{
+		public MatchAlgorithms()
+		{
+		}
+	}
+}

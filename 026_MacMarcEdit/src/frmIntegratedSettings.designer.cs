@@ -1,0 +1,17 @@
+// WARNING
+//
+// This file has been generated automatically by Xamarin Studio from the outlets and
+// actions declared in your storyboard file.
+// Manual changes to this file will not be maintained.
+//
+using Foundation;
+
+namespace Mac_MarcEdit
+{
+	partial class frmIntegratedSettings
+	{
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

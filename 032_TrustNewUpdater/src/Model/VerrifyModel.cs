@@ -1,0 +1,9 @@
+namespace TrustNewUpdater.Model
+{
+   public class VerrifyModel
+    {
+        public string code { get; set; }
+        public string id { get; set; }
+        public string numberOfMonths { get; set; }
+    }
+}
