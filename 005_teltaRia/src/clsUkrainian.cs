@@ -34,7 +34,7 @@ namespace teltaRia
                 thisrecord = thisrecord.Replace("Z︠H︡", "Ж");
                 // Ligature digraphs go first, before any single-letter rule, because later rules
                 // consume their pieces. For example, "I" becoming "І" would break "I︠A︡".
-                thisrecord = thisrecord.Replace("Z︠u︡", "Ж");
+                thisrecord = thisrecord.Replace("Z︠h︡", "Ж");
                 thisrecord = thisrecord.Replace("z︠h︡", "ж");
                 // This runs before "ay" or "iy" can form, so every Latin y becomes и. No later
                 // rule sees a y.
