@@ -19,7 +19,7 @@ namespace TrustNewUpdater.Model
 {
     public static class OnboardingLogic
     {
-        private const string ZatcaServiceBaseURL = "http://203.0.113.10:9092";
+        private static readonly string ZatcaServiceBaseURL = ConfigurationManager.AppSettings["zatcaServiceBaseUrl"];
         static string BaseUrl = "";
         static string TrustUrl = "";
         static string token = "";
