@@ -1,3 +1,4 @@
+using static meedit60.meedit60;
 using System;
 using System.Linq;
 using System.IO;

@@ -1,3 +1,4 @@
+using static meedit60.meedit60;
 using MarcEdit.Essentials;
 using System;
 using System.Collections;

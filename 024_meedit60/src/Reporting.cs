@@ -1,3 +1,4 @@
+using static meedit60.meedit60;
 using System;
 using System.IO;
 using System.Linq;
@@ -233,7 +234,7 @@ namespace meedit60
             hash.Keys.CopyTo(sArray, 0);
             System.Array.Sort(sArray);
             int count = 0;
-            if (reportType == ReportType.txt)
+            if (reportType == ReportType.tab)
             {
                 sLine = field + "\t" + label + "\t" + totalInRecord + "\t" + total  + Environment.NewLine;
                 foreach (string s in sArray)

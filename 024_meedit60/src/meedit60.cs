@@ -4,7 +4,7 @@ using System;
 
 namespace meedit60
 {
-    using melinked_data.resolve_element;
+    using static melinked_data.resolve_element;
     using MarcEdit.Essentials;
 
     public partial class meedit60 : IDisposable
