@@ -230,7 +230,7 @@ namespace marc82utf8
         {
             get
             {
-                return Name;
+                return "Greek";
             }
         }
 

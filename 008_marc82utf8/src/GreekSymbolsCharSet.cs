@@ -48,7 +48,7 @@ namespace marc82utf8
         {
             get
             {
-                return Name;
+                return "Greek Symbols";
             }
         }
 

@@ -226,7 +226,7 @@ namespace marc82utf8
         {
             get
             {
-                return Name;
+                return "Hebrew";
             }
         }
 

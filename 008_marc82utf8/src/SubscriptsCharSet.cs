@@ -61,7 +61,7 @@ namespace marc82utf8
         {
             get
             {
-                return Name;
+                return "Subscripts";
             }
         }
 

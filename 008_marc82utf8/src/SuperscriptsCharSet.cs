@@ -64,7 +64,7 @@ namespace marc82utf8
         {
             get
             {
-                return Name;
+                return "Superscripts";
             }
         }
 

@@ -1596,8 +1596,8 @@ namespace MARCEngine7
             int lCompareMethod = sColumn3CompareMethod;
             int lOption = Convert.ToInt32(arr_options[3]);
             // The text in [4] is used as a pattern, after fixRegEx, only when the method is
-            // vbRegExp. Otherwise an empty pattern is passed.
-            if (sColumn3CompareMethod == (int)meedit60.meedit60.TextCompare.vbRegExp)
+            // regex. Otherwise an empty pattern is passed.
+            if (sColumn3CompareMethod == (int)meedit60.meedit60.TextCompare.regex)
             {
                 sRegExPattern = sColumn3Contains;
                 sRegExPattern = m.fixRegEx(sRegExPattern);

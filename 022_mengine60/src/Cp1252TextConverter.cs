@@ -97,7 +97,7 @@ namespace mengine60
             this.h_chars[192] = '\u0309'; this.j_chars[192] = true;
             this.h_chars[193] = '\u0300'; this.j_chars[193] = true;
             this.h_chars[194] = '\u0301'; this.j_chars[194] = true;
-            this.h_chars[195] = '\u0301'; this.j_chars[195] = true;
+            this.h_chars[195] = '\u0302'; this.j_chars[195] = true;
             this.h_chars[196] = '\u0303'; this.j_chars[196] = true;
             this.h_chars[197] = '\u0304'; this.j_chars[197] = true;
             this.h_chars[198] = '\u0306'; this.j_chars[198] = true;
