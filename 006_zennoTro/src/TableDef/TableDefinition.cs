@@ -545,12 +545,12 @@ namespace zennoTro.TableDef
       var rval = new StringBuilder();
       rval.AppendFormat("/*\r\n{0}*/\r\n\r\n", sqlCodeCopyright());
 
-      rval.AppendLine("using tortaVia;");
-      rval.AppendLine("using tortaVia.CsvObjects;");
+      rval.AppendLine("using craftsMgt;");
+      rval.AppendLine("using craftsMgt.CsvObjects;");
       rval.AppendLine("using saRecordLib;");
       rval.AppendLine("using System.Runtime.InteropServices;");
       rval.AppendLine();
-      rval.AppendLine("namespace tortaVia.Database\r\n{");
+      rval.AppendLine("namespace craftsMgt.Database\r\n{");
 
       var csCodeDatabaseRecordFunction =
         "	public partial class ClassicDatabase\r\n" +
@@ -631,9 +631,9 @@ namespace zennoTro.TableDef
       rval.AppendLine("		public int FieldLen(int nIndex) { return m_rec.FieldLen(nIndex); }");
       rval.AppendLine("		public int FieldDec(int nIndex) { return m_rec.FieldDec(nIndex); }");
       rval.AppendLine("		public object Get(string bsName)  { return m_rec.Get(bsName); }");
-      rval.AppendLine("		public void Set(string bsName, ref object pValue) { m_rec.Set(bsName, pValue); }");
+      rval.AppendLine("		public void Set(string bsName, ref object pValue) { m_rec.Set(bsName, ref pValue); }");
       rval.AppendLine("		public object xGet(string bsName) { return m_rec.xGet(bsName); }");
-      rval.AppendLine("		public void xSet(string bsName, ref object pValue) { m_rec.xSet(bsName, pValue); }");
+      rval.AppendLine("		public void xSet(string bsName, ref object pValue) { m_rec.xSet(bsName, ref pValue); }");
       rval.AppendLine("		public void GoTop() { m_rec.GoTop(); }");
       rval.AppendLine("		public void GoBottom() { m_rec.GoBottom(); }");
       rval.AppendLine("		public void GoNext() { m_rec.GoNext(); }");
@@ -704,7 +704,7 @@ namespace zennoTro.TableDef
         "	public partial class C{0}_Csv : SqlCsvResult\r\n" +
         "	{\r\n" +
         "		public C{0}_Csv() : base() { Attach(\"{1}\"); }\r\n" +
-        "		public int RecId { get { return tortaViaTools.StringToInt(getFieldValue(0)); } set { setFieldValue(0, value.ToString()); } }\r\n";
+        "		public int RecId { get { return craftsMgtTools.StringToInt(getFieldValue(0)); } set { setFieldValue(0, value.ToString()); } }\r\n";
       rval.Append(csCodePartialCsvHelper.Replace("{0}", Alias).Replace("{1}", nCsvFields));
 
       nFieldCount = 1;

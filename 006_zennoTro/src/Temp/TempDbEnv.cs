@@ -31,7 +31,7 @@ namespace zennoTro.Temp
             
             // The "..\sql" step resolves relative to the given file's folder, so
             // "C:\app\data\x.dbf" is next tried as "C:\app\sql\x.ods".
-            bsDir = Path.GetFullPath(Path.Combine(bsDir, "..\\sql"));
+            bsDir = Path.GetFullPath(Path.Combine(bsDir, "..", "sql"));
             
             fsTarget = Path.Combine(bsDir, bsFile) + ".ods";
             if (File.Exists(fsTarget))
