@@ -95,6 +95,7 @@ namespace cmarcedit
                 helpers.g880SpecialRules = true;
 
             }
+            helpers.SetLinkedDataHost();
             // CMarcEdit arguments
             int inRecords = 1000;
             string sVersion = "";
@@ -114,7 +115,7 @@ namespace cmarcedit
             string sMxslt = "";
 
             // The default export delimiter is a tab. -D / -delimiter replaces it.
-            string sDelim = "\t";
+            string sDelim = "\\t";
             // The default view size is 2000 characters.
             string sBuffer = "2000";
             // "marc8" means no user-defined encoding. Any other value must be a name that
@@ -2476,10 +2477,10 @@ namespace cmarcedit
             }
             else if ((codepage == 0) && (destcodepage != 1))
             {
-                oMarc.ReadMnemonic(ref sTemp, ref sTemp2, out errors, 2);
+                oMarc.ReadMnemonic(ref source, ref sTemp2, out errors, 2);
                 oMarc.ReadMarc(ref sTemp2, ref sTemp3, out errors);
-                sTemp = oMarc.ConvertCustomEncoding(ref sTemp2, destcodepage);
-                oMarc.ReadMnemonic(ref sTemp2, ref dest, out errors);
+                sTemp = oMarc.ConvertCustomEncoding(ref sTemp3, destcodepage);
+                oMarc.ReadMnemonic(ref sTemp, ref dest, out errors);
             }
             else if ((codepage != 0) && (codepage != 1) && (destcodepage == 0))
             {
@@ -2493,7 +2494,7 @@ namespace cmarcedit
             }
             else if ((codepage == 1) && (destcodepage == 0))
             {
-                oMarc.ReadMnemonic(ref source, ref dest, out errors);
+                oMarc.ReadMnemonic(ref source, ref dest, out errors, 3);
 
             }
             else if ((codepage == 1) && (destcodepage != 0))

@@ -170,7 +170,7 @@ namespace cmarcedit
 									wh = System.Convert.ToInt32(which);
 								}
 								int filtered = 0;
-								output=med.Replace_Special(ref buffer, ref find, ref replace, 0, ref con, wh, ref filtered, true);
+								output=med.Replace_Special(ref buffer, ref find, ref replace, 0, ref con, wh, out filtered, true);
 								// Output is kept only when something changed and the editor
 								// returned text, so an empty result cannot wipe the buffer.
 								if(filtered >0 && output.Length > 0)
@@ -225,7 +225,7 @@ namespace cmarcedit
 								holder_data[2] = dest;
 								holder_data[3] =overwrite;
 								int outt =0;
-								holder_mlnk = med.Copy_Fields(ref buffer,ref holder_data,ref option,ref outt,true);
+								holder_mlnk = med.Copy_Fields(ref buffer,ref holder_data,ref option,out outt,true);
 								if(holder_mlnk.Trim().Length >0 || outt > 0)
 								{
 									buffer = holder_mlnk;
@@ -246,7 +246,7 @@ namespace cmarcedit
 								// Built as "=tag  data"; for example tag "500" with data "$aNote"
 								// gives "=500  $aNote".
 								criteria = "=" + criteria + "  " + data;
-								string resp = med.AddField(ref buffer,ref criteria,fieldX,indicator,ref fix,true);
+								string resp = med.AddField(ref buffer,ref criteria,fieldX,indicator,out fix,true);
 								if(resp.Trim().Length > 0 || fix >0)
 								{
 									buffer = resp;
@@ -269,7 +269,7 @@ namespace cmarcedit
 									}
 								}
 								int fix_ =0;
-								string resp_ = med.DeleteField(ref buffer,ref criteria,ref data,position,invert_,matchCase,ref fix_,true);
+								string resp_ = med.DeleteField(ref buffer,ref criteria,ref data,position,invert_,matchCase,out fix_,true);
 								if(resp_.Trim().Length > 0 || fix_ >0)
 								{
 									buffer = resp_;
@@ -329,7 +329,7 @@ namespace cmarcedit
 								else
 								{
 									intArray[0] = 0;
-									intArray[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.OrdinalIgnoreCase);
+									intArray[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
 									string subfield ="";
 									string op ="";
 									string[] l = carray[1].Split("$".ToCharArray());
@@ -382,9 +382,9 @@ namespace cmarcedit
 								}
 								string filteredVal="";
 								int holdit =0;
-								// Only case-insensitive edits get their replacement passed through
+								// Only regular-expression edits get their replacement passed through
 								// fixRegEx.
-								if(intArray[1] == Convert.ToInt32(meedit60.meedit60.TextCompare.OrdinalIgnoreCase))
+								if(intArray[1] == Convert.ToInt32(meedit60.meedit60.TextCompare.regex))
 								{
 									sr_advanced[3] = med.fixRegEx(sr_advanced[3]);
 								}
@@ -396,11 +396,11 @@ namespace cmarcedit
 									{
 										if(intArray[0]==103)
 										{
-											filteredVal = med.Advanced_Edit(ref buffer,ref sr_advanced,ref intArray, ref holdit,true);
+											filteredVal = med.Advanced_Edit(ref buffer,ref sr_advanced,ref intArray, out holdit,true);
 										}
 										else
 										{
-											filteredVal = med.Edit_ControlField(ref buffer,ref sr_advanced,ref holdit,true);
+											filteredVal = med.Edit_ControlField(ref buffer,ref sr_advanced,out holdit,true);
 										}
 									}
 									else
@@ -414,11 +414,11 @@ namespace cmarcedit
 										if(intArray[0]==103)
 										{
 											intArray[0]=103;
-											filteredVal = med.Advanced_Edit(ref buffer,ref sr_advanced,ref intArray, ref holdit,true);
+											filteredVal = med.Advanced_Edit(ref buffer,ref sr_advanced,ref intArray, out holdit,true);
 										}
 										else
 										{
-											filteredVal = med.Edit_Subfield(ref buffer,ref sr_advanced,ref intArray, ref holdit,true);
+											filteredVal = med.Edit_Subfield(ref buffer,ref sr_advanced,ref intArray, out holdit,true);
 										}
 									}
 								} else{
@@ -429,11 +429,11 @@ namespace cmarcedit
 									if(intArray[0]==103)
 									{
 										intArray[0]=103;
-										filteredVal = med.Advanced_Edit(ref buffer,ref sr_advanced,ref intArray, ref holdit,true);
+										filteredVal = med.Advanced_Edit(ref buffer,ref sr_advanced,ref intArray, out holdit,true);
 									}
 									else
 									{
-										filteredVal = med.Edit_Subfield(ref buffer,ref sr_advanced,ref intArray, ref holdit,true);
+										filteredVal = med.Edit_Subfield(ref buffer,ref sr_advanced,ref intArray, out holdit,true);
 									}
 								}
 								if(holdit >0 && filteredVal.Trim().Length>0)
@@ -482,10 +482,10 @@ namespace cmarcedit
 								string res = "";
 								if(int2[0]==107)
 								{
-									 res = med.Remove_Subfield(ref buffer,ref sr3,ref int2,ref output2,true);
+									 res = med.Remove_Subfield(ref buffer,ref sr3,ref int2,out output2,true);
 								} else
 								{
-									res = med.Remove_Subfield_Text(ref buffer,ref sr3,ref int2,ref output2,true);
+									res = med.Remove_Subfield_Text(ref buffer,ref sr3,ref int2,out output2,true);
 								}
 								// The buffer is not replaced with res here, so the console message
 								// is the only effect visible in this runner.
@@ -513,7 +513,7 @@ namespace cmarcedit
 									fieldVal = fieldVal + "|" + newSubfield;
 								}
 								int filteredErrors = 0;
-								string output3 = med.Edit_Field(ref buffer,ref fieldVal,ref fieldVal2,ref newFieldVal,condition2,ref filteredErrors,true);
+								string output3 = med.Edit_Field(ref buffer,ref fieldVal,ref fieldVal2,ref newFieldVal,condition2,out filteredErrors,true);
 								if(filteredErrors > 0 && output3.Trim().Length > 0)
 								{
 									buffer = output3;
@@ -604,7 +604,7 @@ namespace cmarcedit
 								}
 								info_["proxyParams"]=proxyParams;
 								int pF =0;
-								string ro = med.BuildNewField(buffer,info_,ref pF,true);
+								string ro = med.BuildNewField(buffer,info_,out pF,true);
 								if(pF >0 && ro.Trim().Length >0)
 								{
 									buffer = ro;
@@ -680,7 +680,7 @@ namespace cmarcedit
 									string Abr = helpers.ConfigDataPath() + "rda_abbrev.txt";
 									string Auth = helpers.ConfigDataPath() + "rda_fields.txt";
 									int outputNum=0;
-									med.AACR2TwoRDA(buffer,sDest,data_,Abr,Auth,ref outputNum,true);
+									med.AACR2TwoRDA(buffer,sDest,data_,Abr,Auth,out outputNum,true);
 									// The converter writes to sDest, so the buffer becomes that
 									// path for any later steps.
 									buffer = sDest;
@@ -702,7 +702,7 @@ namespace cmarcedit
 								sr5[1] = ind;
 								sr5[2] = subfield3;
 								sr5[3] = action;
-								med.Change_Indicators(ref buffer, ref sr5,ref output4,true);
+								med.Change_Indicators(ref buffer, ref sr5,out output4,true);
 								break;
 							case "swap":
 								string swapA1 = carray[1];
@@ -767,7 +767,7 @@ namespace cmarcedit
 								intVal[1] = lB;
 								intVal[2] = instance;
 								intVal[3] = includeIndicators;
-								string outputO1 = med.Swap_Fields(ref buffer,ref valA,ref valB,ref intVal,ref filtered_,true);
+								string outputO1 = med.Swap_Fields(ref buffer,ref valA,ref valB,ref intVal,out filtered_,true);
 								if(filtered_ >0 && outputO1.Trim().Length > 0)
 								{
 									buffer = outputO1;
@@ -794,7 +794,7 @@ namespace cmarcedit
 										continue;
 									}
 									int converted=0;
-									string resulter = med.ConvertToDecimalDegrees(buffer,carray[1],ref converted,true);
+									string resulter = med.ConvertToDecimalDegrees(buffer,carray[1],out converted,true);
 									if(converted >0)
 									{
 										buffer = resulter;
@@ -841,7 +841,7 @@ namespace cmarcedit
 								string output_ = "";
 								int replaced = 0;
 								bool processed = false;
-								output_ = med.CleanSmartCharaters(buffer,processor,ref processed,ref replaced,true);
+								output_ = med.CleanSmartCharaters(buffer,processor,out processed,out replaced,true);
 								// Unlike the other actions, the output replaces the buffer
 								// whenever processed is set, even when no characters changed.
 								if(processed)
@@ -852,7 +852,7 @@ namespace cmarcedit
 								break;
 							case "removeblanklines":
 								int p=0;
-								string responses = med.RemoveBlankLines(ref buffer,ref p,true);
+								string responses = med.RemoveBlankLines(ref buffer,out p,true);
 								if(p>0 && responses.Trim().Length > 0)
 								{
 									buffer = responses;

@@ -374,6 +374,21 @@ namespace cmarcedit
         }
 
         /// <summary>
+        /// Points the linked-data label services at the linked_data_host setting (scheme, host
+        /// and port, e.g. http://127.0.0.1:8790) when config.xml holds one.
+        /// </summary>
+        internal static void SetLinkedDataHost()
+        {
+            string host = "";
+            GetSettings(XMLPath(), "settings", "linked_data_host", "", ref host);
+            if (host.Length == 0)
+                return;
+            var services = melinked_data.resolve_element.LabelServices;
+            foreach (var k in new System.Collections.Generic.List<melinked_data.resolve_element.LinkResolverService>(services.Keys))
+                services[k] = host.TrimEnd('/') + new Uri(services[k]).AbsolutePath;
+        }
+
+        /// <summary>
         /// Builds a new engine from the static flags plus config.xml. Every call rereads the
         /// settings file.
         /// </summary>

@@ -1,4 +1,3 @@
-using cmarcedit.MARCSubTasks.tasks;
 using meedit60;
 using System;
 
