@@ -200,7 +200,8 @@ namespace saDtaKonvertGUI {
         private void HideMenu() {
             // Identify which menus are being used in this child form.
             this.Controls.Remove(LocalMenuStrip);
-            this.MainMenuStrip=null;
+            // Mono's setter clears the field, then throws on null; the menu is detached all the same.
+            try { this.MainMenuStrip=null; } catch(NullReferenceException) { }
 
             this.ResumeLayout(false);//force change in layout
             this.PerformLayout();	 //force change in layout
