@@ -16,7 +16,7 @@ namespace marcvalidator
 	/// then "ind1 VALUES" / "ind2 VALUES" (allowed characters, "\" for blank) and
 	/// "CODE R|NR description" a subfield. "#" lines are comments.
 	/// </summary>
-	public class Validator
+	public partial class Validator
 	{
 		public event ProcessedRecord UpdateStatus;
 

@@ -12,7 +12,7 @@ namespace me_taskbroker
 	/// turn (StartedRecord/CompletedRecord a record); with OverrideBroker the whole file takes
 	/// one task after another (the events then fire a task, CurrentTaskProcess naming it).
 	/// </summary>
-	public class TaskManager
+	public partial class TaskManager
 	{
 		public event ProcessedRecord StartedRecord;
 		public event ProcessedRecord CompletedRecord;
@@ -47,7 +47,7 @@ namespace me_taskbroker
 			records = 0;
 			try
 			{
-				meedit60.meedit60 med = new meedit60.meedit60("");
+				meedit60.meedit60 med = Configure(new meedit60.meedit60(""));
 				Encoding enc = med.FileEncoding;
 				sOutFile = Path.GetTempFileName();
 				if (ProcessByFile)
@@ -255,6 +255,7 @@ namespace me_taskbroker
 					lo["OCLCFIELD"] = Arg(c, 5, "001");
 					lo["F3xx"] = Num(c, 6) != 0;
 					lo["LIMITCOLLECTION"] = "";
+					lo["RULESFILE"] = LinkedDataRulesFilePath;
 					result = med.BuildLinks(buffer, "", lo, isFile);
 					n = result.Length > 0 ? 1 : 0;
 					break;

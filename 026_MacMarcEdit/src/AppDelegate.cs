@@ -7,9 +7,6 @@ using AppKit;
 using ICSharpCode.SharpZipLib.Zip;
 using System.Xml;
 
-using ILS;
-using OCLC;
-using linked_data;
 using koha_api;
 
 namespace Mac_MarcEdit

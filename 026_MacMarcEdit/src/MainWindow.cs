@@ -2,8 +2,6 @@ using System;
 
 using Foundation;
 using AppKit;
-using core_Mac;
-using MacroInterfaces;
 using System.Linq;
 
 namespace Mac_MarcEdit

@@ -7,9 +7,6 @@ using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 
-using mstemplate;
-using mmenucontrol;
-using mnplistcontrol;
 
 namespace Mac_MarcEdit
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Mac_Mengine;
 
 namespace Mac_MarcEdit
 {
@@ -161,7 +160,7 @@ namespace Mac_MarcEdit
         /// Copies a file to a destination, normalizing its data when the
         /// encoding is UTF-8 and normalization is forced.
         /// </summary>
-        public static void NormalizeFile(string spath, string sdest, System.Text.Encoding pEncoding)
+        public static void NormalizeFile(this string spath, string sdest, System.Text.Encoding pEncoding)
         {
             if (pEncoding != null && pEncoding.CodePage == System.Text.Encoding.UTF8.CodePage)
             {
@@ -219,7 +218,7 @@ namespace Mac_MarcEdit
         public static string Convert2MARC8(this string s)
         {
             helpers h = new helpers();
-            Mac_Mengine.mengine60.mengine60 m = h.CreateMARCEngine();
+            mengine60.mengine60 m = h.CreateMARCEngine();
             string data = m.ConvertUTF8String(s);
             data = m.getMnemonics(data);
             data = data.Replace("{dollar}", "$");

@@ -1079,7 +1079,7 @@ namespace Mac_MarcEdit
                 // The join engine takes '|'-separated paths. A ';' list from the command line is
                 // converted, and the recursive list is already in that form.
                 source = source.Replace(";", "|");
-                iErrNo = obj.Join_MARCFile(ref source, ref ext);
+                obj.Join_MARCFile(ref source, ref ext);
                 after = System.DateTime.Now;
                 ts = after.Subtract(before);
                 Console.WriteLine("Files have been joined in " + ts.TotalSeconds.ToString("0.000000") + " seconds");
@@ -1236,14 +1236,14 @@ namespace Mac_MarcEdit
                 meedit60.meedit60.ReportType fileHandler = new meedit60.meedit60.ReportType();
                 if (mode == "xml")
                 {
-                    fileHandler = meedit60.meedit60.ReportType.XML;
+                    fileHandler = meedit60.meedit60.ReportType.xml;
                 } 
                 else if (mode == "html")
                 {
-                    fileHandler = meedit60.meedit60.ReportType.HTML;
+                    fileHandler = meedit60.meedit60.ReportType.html;
                 } else
                 {
-                    fileHandler = meedit60.meedit60.ReportType.TAB;
+                    fileHandler = meedit60.meedit60.ReportType.tab;
                 }
 
                 var meObj = new meedit60.meedit60("");

@@ -57,6 +57,8 @@ namespace Mac_MarcEdit
         public static MainWindowController global_main_window_object = null;
         public static string RECORDS_PER_PAGE = "100";
         public static string VERSION_NUMBER = "3.2.130";
+        // Pass phrase of the stored credentials (helpers.Encrypt/Decrypt): this machine's and user's names.
+        internal static string Encryption_Key = Environment.MachineName + "|" + Environment.UserName;
         /// <summary>
         /// Comma-separated list; each entry is a tag, optionally followed by $ and subfield codes,
         /// such as 245$ab for subfields a and b.

@@ -1,8 +1,6 @@
 using System;
 using AppKit;
 using Foundation;
-using MarcEditMenus;
-using core_Mac;
 
 namespace Mac_MarcEdit
 {

@@ -192,7 +192,7 @@ namespace Mac_MarcEdit
 			obje.FileEncoding = pCaller.pEncoding;
 			
 			int records = 0;
-			OutputData = obje.BuildNewField(InputData, Params, ref records, true);
+			OutputData = obje.BuildNewField(InputData, Params, out records, true);
 			lbStatus.StringValue = "";
 			// Keeps the input and output files together with the count so the change can be undone
 			// from the editor.

@@ -6,11 +6,9 @@ using System.Linq;
 using System.Text;
 using meparsemarkup;
 using meedit60;
-using cluster_api;
 using AppKit;
 using Foundation;
 using CoreGraphics;
-using CoreImage;
 
 
 namespace Mac_MarcEdit
@@ -158,7 +156,7 @@ namespace Mac_MarcEdit
                 // Replacements are keyed by record id in saved_changes. The returned path names
                 // the changed file, which is converted back to delimited text when the source was
                 // delimited.
-                string result = o_meedit.ClusterReplace(pSourceFile, ptag_list, saved_changes, true, ref changed_count);
+                string result = o_meedit.ClusterReplace(pSourceFile, ptag_list, saved_changes, true, out changed_count);
 
                 if (IsDelimited)
                 {
@@ -218,7 +216,7 @@ namespace Mac_MarcEdit
 
                 if (!IsDelimited)
                 {
-                    o_meedit.ClusterExtract(pSourceFile, sOutputFile, extraction_list, ref changed_count);
+                    o_meedit.ClusterExtract(pSourceFile, sOutputFile, extraction_list, out changed_count);
                 }
                 else
                 {

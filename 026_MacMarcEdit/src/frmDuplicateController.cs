@@ -190,11 +190,11 @@ namespace Mac_MarcEdit
 			{
 				// Check on maps to deldups and check off maps to saveremove. Keep this pairing in
 				// step with the delete of s_duplicateoutputfile below.
-				option = global::meedit60.meedit60.DedupOptions.deldups;
+				option = global::meedit60.meedit60.DedupOptions.removedups;
 			}
 			else
 			{
-				option = global::meedit60.meedit60.DedupOptions.saveremove;
+				option = global::meedit60.meedit60.DedupOptions.printunique;
 			}
 
 			bool fuzzy = false;
@@ -273,7 +273,7 @@ namespace Mac_MarcEdit
 			}
 
 			// call the editor function to parse
-             s_dedupfile = objEdit60.DedupRecords(sTempFile, s_duplicateoutputfile, s_controlfield, s_dedupfield, option, ref iDupeCount, fuzzy,i_confidencelevel);
+             s_dedupfile = objEdit60.DedupRecords(sTempFile, s_duplicateoutputfile, s_controlfield, s_dedupfield, option, out iDupeCount, fuzzy,i_confidencelevel);
 			// The output is reversed back only when duplicates were found. With a count of 0 under
 			// "last", s_dedupfile stays in reversed order.
 			if (iDupeCount > 0)

@@ -6,9 +6,6 @@ using System.IO;
 using System.Linq;
 using AppKit;
 using meedit60;
-using MarcEditor;
-using CXMarcEngine;
-using cxmlini;
 
 namespace Mac_MarcEdit
 {
@@ -93,6 +90,9 @@ namespace Mac_MarcEdit
 
         #region FindReplace MenuController
 
+        public enum ReplaceType { find = 0, replace = 1 }
+        public frmFindReplaceController (ReplaceType type) : this ((int)type) { }
+
         public frmFindReplaceController (int itab) : base ("frmFindReplace")
 		{
             p_itab = itab;
@@ -163,7 +163,7 @@ namespace Mac_MarcEdit
                 ckFile.Enabled = false;
             }
 
-            helpers.helpers h = new helpers.helpers();
+            helpers h = new helpers();
             h.SizeLabels(this.Window, null);
         }
 
@@ -194,27 +194,27 @@ namespace Mac_MarcEdit
 
         private void CmdRConditionalOpen_Activated(object sender, EventArgs e)
         {
-            helpers.helpers h = new helpers.helpers();
+            helpers h = new helpers();
             string strPath = "";
-            cxmlini.cxmlini.GetSettings(h.XMLPath(), "settings", "open", Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref strPath);
+            cxmlini.GetSettings(h.XMLPath(), "settings", "open", Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref strPath);
             string strFile = h.OpenDialog(this, "Open File", strPath, new string[] { "Text File", "txt", "*.*"}, true);
             this.txtConditionalText.StringValue = strFile;
         }
 
         private void CmdRReplaceOpen_Activated(object sender, EventArgs e)
         {
-            helpers.helpers h = new helpers.helpers();
+            helpers h = new helpers();
             string strPath = "";
-            cxmlini.cxmlini.GetSettings(h.XMLPath(), "settings", "open", Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref strPath);
+            cxmlini.GetSettings(h.XMLPath(), "settings", "open", Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref strPath);
             string strFile = h.OpenDialog(this, "Open File", strPath, new string[] { "Text File", "txt", "*.*"}, true);
             this.txtReplaceReplace.StringValue = strFile;
         }
 
         private void CmdROpen_Activated(object sender, EventArgs e)
         {
-            helpers.helpers h = new helpers.helpers();
+            helpers h = new helpers();
             string strPath = "";
-            cxmlini.cxmlini.GetSettings(h.XMLPath(), "settings", "open", Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref strPath);
+            cxmlini.GetSettings(h.XMLPath(), "settings", "open", Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), ref strPath);
             string strFile = h.OpenDialog(this, "Open File", strPath, new string[] { "Text File", "txt", "*.*"}, true);
             this.txtReplaceFind.StringValue = strFile;
         }
@@ -282,7 +282,7 @@ namespace Mac_MarcEdit
         /// </summary>
         private void CmdFindAll_Activated(object sender, EventArgs e)
         {
-            helpers.helpers h = new helpers.helpers();
+            helpers h = new helpers();
             pCaller.LoadOverride = true;
             meedit60.meedit60 editObj = h.CreateMEditObject(null);
             string strHandle = this.txtFindFindText.StringValue;
@@ -313,22 +313,22 @@ namespace Mac_MarcEdit
                 // is also off, then Regex. Zero remains only when no branch matches.
                 if (ckFindMatchCase.State == NSCellStateValue.On)
                 {
-                    iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Exact);
+                    iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.binary);
                 }
                 else if (ck_find_ordinal.State == NSCellStateValue.On)
                 {
-                    iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Ordinal);
+                    iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.ordinal);
                 }
                 else if (ckFindMatchCase.State == NSCellStateValue.Off && ckFindUseRegularExpressions.State == NSCellStateValue.Off)
                 {
-                    iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.NoCase);
+                    iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.text);
                 }
                 else if (ckFindUseRegularExpressions.State == NSCellStateValue.On)
                 {
-                    iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Regex);
+                    iOption = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
                 }
                 editObj.FileEncoding = this.pCaller.pEncoding;
-                ArrayList l = editObj.Find_Special(ref strFile, ref strHandle, iOption, ref iCount);
+                ArrayList l = editObj.Find_Special(ref strFile, ref strHandle, iOption, out iCount);
                 if (iCount > 0)
                 {
                     frmJumpListController r = new frmJumpListController();
@@ -412,7 +412,7 @@ namespace Mac_MarcEdit
         /// </summary>
         public void ReplaceAll(bool bTask = false)
         {
-            helpers.helpers h = new helpers.helpers();
+            helpers h = new helpers();
             meedit60.meedit60 editObj = h.CreateMEditObject(null);
             string strFile = h.GenerateTempFile();
             string strResults = "";
@@ -423,17 +423,17 @@ namespace Mac_MarcEdit
 
             // The condition defaults to no case matching and changes only when the conditional
             // option is on.
-            int finalOption = Convert.ToInt32(meedit60.meedit60.TextCompare.NoCase);
+            int finalOption = Convert.ToInt32(meedit60.meedit60.TextCompare.text);
             int replaceoption = 0;
             int iCount = 0;
 
             if (ckReplaceMatchCase.State == NSCellStateValue.On)
             {
-                replaceoption = Convert.ToInt32(meedit60.meedit60.TextCompare.Exact);
+                replaceoption = Convert.ToInt32(meedit60.meedit60.TextCompare.binary);
             }
             else if (ckReplaceMatchCase.State == NSCellStateValue.Off && ckReplaceUseRegularExpressions.State == NSCellStateValue.Off)
             {
-                replaceoption = Convert.ToInt32(meedit60.meedit60.TextCompare.NoCase);
+                replaceoption = Convert.ToInt32(meedit60.meedit60.TextCompare.text);
             }
             else if (ckReplaceUseRegularExpressions.State == NSCellStateValue.On)
             {
@@ -445,7 +445,7 @@ namespace Mac_MarcEdit
                         findString += "/m";
                 }
 
-                replaceoption = Convert.ToInt32(meedit60.meedit60.TextCompare.Regex);
+                replaceoption = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
                 // In file list mode the escaping is done per line inside the batch loop instead,
                 // so it is not applied to the file path here.
                 if (ckFile.State == NSCellStateValue.Off)
@@ -457,13 +457,13 @@ namespace Mac_MarcEdit
                 conString = txtConditionalText.StringValue;
                 if (cmbConditionalType.StringValue.ToLower() == "regex")
                 {
-                    finalOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Regex);
+                    finalOption = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
                     if (ckFile.State == NSCellStateValue.Off)
                         conString = editObj.fixRegEx(conString);
                 }
                 else
                 {
-                    finalOption = Convert.ToInt32(meedit60.meedit60.TextCompare.NoCase);
+                    finalOption = Convert.ToInt32(meedit60.meedit60.TextCompare.text);
                 }
             }
 
@@ -471,7 +471,7 @@ namespace Mac_MarcEdit
             // above.
             if (ckExactWordMatch.State == NSCellStateValue.On)
             {
-                replaceoption = Convert.ToInt32(meedit60.meedit60.TextCompare.ExactWord);
+                replaceoption = Convert.ToInt32(meedit60.meedit60.TextCompare.exactword);
             }
 
             if (bTask || bCopyTask)
@@ -585,7 +585,7 @@ namespace Mac_MarcEdit
                             conString = srConditional.ReadLine();
                             if (cmbConditionalType.StringValue.ToLower() == "regex")
                             {
-                                finalOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Regex);
+                                finalOption = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
                                 conString = editObj.fixRegEx(conString);
                             }
                         }
@@ -593,7 +593,7 @@ namespace Mac_MarcEdit
                         {
                             conString = "";
                         }
-                        strResults = editObj.Replace_Special(ref editFile, ref findString, ref replaceString, replaceoption, ref conString, finalOption, ref iCount);
+                        strResults = editObj.Replace_Special(ref editFile, ref findString, ref replaceString, replaceoption, ref conString, finalOption, out iCount);
                         totalcount += iCount;
                         // Chaining stops on the last line, so editFile never advances to a result
                         // that no further pass will read.
@@ -617,7 +617,7 @@ namespace Mac_MarcEdit
                 }
                 else
                 {
-                    strResults = editObj.Replace_Special(ref strFile, ref findString, ref replaceString, replaceoption, ref conString, finalOption, ref iCount);
+                    strResults = editObj.Replace_Special(ref strFile, ref findString, ref replaceString, replaceoption, ref conString, finalOption, out iCount);
                 }
                 // strFile is the original copy made before any pass, so undo pairs the untouched
                 // text with the final result.
@@ -655,19 +655,19 @@ namespace Mac_MarcEdit
             this.txtReplaceFind.StringValue = sFind;
             this.txtReplaceReplace.StringValue = sReplace;
             this.SuppressMessages = true;
-            if (lOption == Convert.ToInt32(meedit60.meedit60.TextCompare.Exact))
+            if (lOption == Convert.ToInt32(meedit60.meedit60.TextCompare.binary))
             {
                 this.ckReplaceMatchCase.State = NSCellStateValue.On;
                 this.ckReplaceUseRegularExpressions.State = NSCellStateValue.Off;
                 this.ckExactWordMatch.State = NSCellStateValue.Off;
             }
-            else if (lOption == Convert.ToInt32(meedit60.meedit60.TextCompare.NoCase))
+            else if (lOption == Convert.ToInt32(meedit60.meedit60.TextCompare.text))
             {
                 this.ckReplaceMatchCase.State = NSCellStateValue.Off;
                 this.ckExactWordMatch.State = NSCellStateValue.Off;
                 this.ckReplaceUseRegularExpressions.State = NSCellStateValue.Off;
             }
-            else if (lOption == Convert.ToInt32(meedit60.meedit60.TextCompare.Regex))
+            else if (lOption == Convert.ToInt32(meedit60.meedit60.TextCompare.regex))
             {
                 this.ckReplaceMatchCase.State = NSCellStateValue.Off;
                 this.ckExactWordMatch.State = NSCellStateValue.Off;
@@ -686,7 +686,7 @@ namespace Mac_MarcEdit
                 this.ckReplaceUseRegularExpressions.State = NSCellStateValue.On;       
                 
             }
-            else if (lOption == Convert.ToInt32(meedit60.meedit60.TextCompare.ExactWord))
+            else if (lOption == Convert.ToInt32(meedit60.meedit60.TextCompare.exactword))
             {
                 this.ckExactWordMatch.State = NSCellStateValue.On;
                 this.ckReplaceMatchCase.State = NSCellStateValue.Off;
@@ -705,7 +705,7 @@ namespace Mac_MarcEdit
                 this.txtConditionalText.StringValue = sCon;
                 // The combo value is compared lowercased in ReplaceAll, so "REGEX" selects regex
                 // matching. Anything else is treated as no case matching.
-                if (loption2 == Convert.ToInt32(meedit60.meedit60.TextCompare.Regex))
+                if (loption2 == Convert.ToInt32(meedit60.meedit60.TextCompare.regex))
                 {
                     this.cmbConditionalType.StringValue = "REGEX";
                 }

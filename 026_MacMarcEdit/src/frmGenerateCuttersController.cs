@@ -111,7 +111,7 @@ namespace Mac_MarcEdit
             meedit60.meedit60.CutterTypes cuttertype = meedit60.meedit60.CutterTypes.lc;
             
 			if (myCutter == Cutter_Type.sanborn) {
-                cuttertype = meedit60.meedit60.CutterTypes.sanborn;
+                cuttertype = meedit60.meedit60.CutterTypes.sanborn3;
             }
 
             

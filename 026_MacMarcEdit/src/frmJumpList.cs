@@ -3,7 +3,6 @@ using System;
 using Foundation;
 using AppKit;
 using ObjCRuntime;
-using MarcEditor;
 
 
 namespace Mac_MarcEdit

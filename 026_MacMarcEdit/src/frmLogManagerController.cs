@@ -2,11 +2,7 @@ using AppKit;
 using System;
 using Foundation;
 using System.IO;
-using mnUtilities;
-using cXMLFunctions;
-using _meobject1;
 using System.Runtime.CompilerServices;
-using MarcEditAndroid;
 
 namespace Mac_MarcEdit
 {
@@ -118,7 +114,7 @@ namespace Mac_MarcEdit
             meedit60.meedit60 meObj = h.CreateMEditObject(null);
 
 
-            if (ckExtractRecordsFromLogs.State ==1)
+            if (ckExtractRecordsFromLogs.State == NSCellStateValue.On)
             {
                 string writeto = "";
                 cxmlini.GetSettings(h.XMLPath(), "settings", "save", h.UserDataPath(), ref writeto);
@@ -128,7 +124,7 @@ namespace Mac_MarcEdit
                                      "save", FileName.Substring(0, FileName.LastIndexOf(Path.DirectorySeparatorChar)));
             }
 
-            if (ckEnhanceLogs.State == 1)
+            if (ckEnhanceLogs.State == NSCellStateValue.On)
             {
                 enhancedlogsfields = txtEnhancedLogsFields.StringValue;
             }
@@ -149,7 +145,7 @@ namespace Mac_MarcEdit
                     lbStatus.StringValue = "Pre-Processing Completed...Processing Log.";
                     break;
                 case 2:
-                    if (ckEnhanceLogs.State == 1)
+                    if (ckEnhanceLogs.State == NSCellStateValue.On)
                     {
                         lbStatus.StringValue = "Log Processing Completed...Wrapping up Log Enhancement.";
                     }

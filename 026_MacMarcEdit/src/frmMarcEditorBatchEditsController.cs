@@ -414,7 +414,7 @@ namespace Mac_MarcEdit
             // Swap_Fields works on a copy saved to a temp file. Undo is registered only when it
             // reports a count above zero and returns an output path. Unlike the add, delete and
             // edit-field handlers, this path never deletes the temp or output file.
-            sOutputfile = l_MEdit.Swap_Fields(ref sTempFile, ref field1, ref field2, ref lOption, ref lCount);
+            sOutputfile = l_MEdit.Swap_Fields(ref sTempFile, ref field1, ref field2, ref lOption, out lCount);
             if (lCount > 0 && sOutputfile.Length > 0)
             {
                 l_helpers.SetSpecialUndo(MarcEditor_Window, lCount, sTempFile, sOutputfile);    
@@ -560,14 +560,14 @@ namespace Mac_MarcEdit
             }
 
             if (ckEditSubfieldsMatchCase.State == NSCellStateValue.On) {
-                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.Match_case);
+                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.binary);
             }
             else if (ckEditSubfieldsUseRegularExpressions.State == NSCellStateValue.On)
             {
-                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.UsingRegular_Expressions);
+                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
             }
             else{
-                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.Any_Case);
+                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.text);
             }
 
             if (IsTask || bCopyTask)
@@ -600,10 +600,10 @@ namespace Mac_MarcEdit
 
             if (lOption[0] == 107)
             {
-                sOutputfile = l_MEdit.Remove_Subfield(ref sTempFile, ref sData, ref lOption, ref lCount);   
+                sOutputfile = l_MEdit.Remove_Subfield(ref sTempFile, ref sData, ref lOption, out lCount);   
             }
             else{
-                sOutputfile = l_MEdit.Remove_Subfield_Text(ref sTempFile, ref sData, ref lOption, ref lCount);
+                sOutputfile = l_MEdit.Remove_Subfield_Text(ref sTempFile, ref sData, ref lOption, out lCount);
             }
 
             if (lCount > 0 && sOutputfile.Length > 0)
@@ -636,17 +636,17 @@ namespace Mac_MarcEdit
                 // later, to sControlData[3] or sData[3].
                 l_MEdit.fixRegEx(txtEditSubfieldReplaceWith.StringValue);
                 sReplaceWith = txtEditSubfieldReplaceWith.StringValue;
-                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.UsingRegular_Expressions);
+                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
             }
             else if (ckEditSubfieldsMatchCase.State == NSCellStateValue.On)
             {
                 sReplaceWith = txtEditSubfieldReplaceWith.StringValue;
-                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.Match_case);
+                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.binary);
             }
             else
             {
                 sReplaceWith = txtEditSubfieldReplaceWith.StringValue;
-                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.Any_Case);
+                lOption[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.text);
             }
 
 			// In a task the special option comes only from the checkboxes, 102, 101 or 103 in that
@@ -731,11 +731,11 @@ namespace Mac_MarcEdit
                     if (ckEditSubfieldMoveSubfieldData.State == NSCellStateValue.On)
                     {
                         lOption[0] = 103;
-                        sOutputFile = l_MEdit.Advanced_Edit(ref sTempFile, ref sControlData, ref lOption, ref lCount);
+                        sOutputFile = l_MEdit.Advanced_Edit(ref sTempFile, ref sControlData, ref lOption, out lCount);
                     }
                     else
                     {
-                        sOutputFile = l_MEdit.Edit_ControlField(ref sTempFile, ref sControlData, ref lCount);
+                        sOutputFile = l_MEdit.Edit_ControlField(ref sTempFile, ref sControlData, out lCount);
                     }
                     if (lCount > 0 && sOutputFile.Length > 0)
                     {
@@ -825,11 +825,11 @@ namespace Mac_MarcEdit
             if (ckEditSubfieldMoveSubfieldData.State == NSCellStateValue.On)
             {
                 lOption[0] = 103;
-                sOutput1 = l_MEdit.Advanced_Edit(ref sTempFile1, ref sData, ref lOption, ref lCount);
+                sOutput1 = l_MEdit.Advanced_Edit(ref sTempFile1, ref sData, ref lOption, out lCount);
             }
             else
             {
-                sOutput1 = l_MEdit.Edit_Subfield(ref sTempFile1, ref sData, ref lOption, ref lCount);
+                sOutput1 = l_MEdit.Edit_Subfield(ref sTempFile1, ref sData, ref lOption, out lCount);
             }
 
 
@@ -939,7 +939,7 @@ namespace Mac_MarcEdit
             l_MEdit.FileEncoding = this.MarcEditor_Window.EditorEncoding;
 
 
-            sOutputfile = l_MEdit.Change_Indicators(ref sTempFile, ref sData, ref lCount);
+            sOutputfile = l_MEdit.Change_Indicators(ref sTempFile, ref sData, out lCount);
             if (lCount > 0 && sOutputfile.Length > 0)
             {
                 l_helpers.SetSpecialUndo(MarcEditor_Window, lCount, sTempFile, sOutputfile);
@@ -1083,7 +1083,7 @@ namespace Mac_MarcEdit
             {
                 sField = sField + "|" + txtEditFieldPosition.StringValue;
             }
-            sOutputfile = l_MEdit.Edit_Field(ref sTempFile, ref sField, ref sFind, ref sReplace, lOption, ref lCount);
+            sOutputfile = l_MEdit.Edit_Field(ref sTempFile, ref sField, ref sFind, ref sReplace, lOption, out lCount);
 
             // When nothing changed, the output and temp files are deleted here. The undo helper is
             // given both files only when something changed.
@@ -1234,7 +1234,7 @@ namespace Mac_MarcEdit
             l_MEdit.LogFileHandle = pCaller.logfilehandler;
             l_MEdit.FileEncoding = MarcEditor_Window.EditorEncoding;
 
-            sOutputfile = l_MEdit.Copy_Fields(ref sTempFile, ref sData, ref sFind, ref lCount);
+            sOutputfile = l_MEdit.Copy_Fields(ref sTempFile, ref sData, ref sFind, out lCount);
             if (lCount > 0 && sOutputfile.Length > 0)
             {
                 l_helpers.SetSpecialUndo(this.MarcEditor_Window, lCount, sTempFile, sOutputfile);
@@ -1464,11 +1464,11 @@ namespace Mac_MarcEdit
             if (txtAddDeleteIfPresent.StringValue.Trim().Length > 0)
             {
                 sPresent = txtAddDeleteIfPresent.StringValue;
-                sOutputfile = l_MEdit.AddField(ref sTempFile, ref sField, lOption, sPresent, ref lCount);
+                sOutputfile = l_MEdit.AddField(ref sTempFile, ref sField, lOption, sPresent, out lCount);
             }
             else
             {
-                sOutputfile = l_MEdit.AddField(ref sTempFile, ref sField, lOption, ref lCount);
+                sOutputfile = l_MEdit.AddField(ref sTempFile, ref sField, lOption, out lCount);
             }
 
             if (lCount > 0 && sOutputfile.Length > 0)
@@ -1516,15 +1516,15 @@ namespace Mac_MarcEdit
             }
             if (ckAddDeleteMatchCase.State == NSCellStateValue.On)
             {
-                lTextOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Match_case);
+                lTextOption = Convert.ToInt32(meedit60.meedit60.TextCompare.binary);
             }
             else if (ckAddDeleteUseRegularExpressions.State == NSCellStateValue.On)
             {
-                lTextOption = Convert.ToInt32(meedit60.meedit60.TextCompare.UsingRegular_Expressions);
+                lTextOption = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
             }
             else
             {
-                lTextOption = Convert.ToInt32(meedit60.meedit60.TextCompare.Any_Case);
+                lTextOption = Convert.ToInt32(meedit60.meedit60.TextCompare.text);
             }
             string  sFoundData = this.txtAddDeleteFieldData.StringValue;
             sField = "=" + this.cmdAddDeleteField.StringValue;
@@ -1612,10 +1612,10 @@ namespace Mac_MarcEdit
 
                 if (ckbatchdelete.State == NSCellStateValue.Off)
                 {
-                    sOutputfile = l_MEdit.DeleteField(ref sTempfile, ref sField, ref sFoundData, lTextOption, bRemoveDuplicates, bRemove, ref lCount);
+                    sOutputfile = l_MEdit.DeleteField(ref sTempfile, ref sField, ref sFoundData, lTextOption, bRemoveDuplicates, bRemove, out lCount);
                 }
                 else{
-                    sOutputfile = l_MEdit.DeleteFieldBatch(ref sTempfile, ref sField, ref sFoundData, lTextOption, ref lCount);
+                    sOutputfile = l_MEdit.DeleteFieldBatch(ref sTempfile, ref sField, ref sFoundData, lTextOption, out lCount);
 
 
                 }
@@ -1761,12 +1761,12 @@ namespace Mac_MarcEdit
 
                     cmdAddDeleteField.StringValue = sField;
                     txtAddDeleteFieldData.StringValue = sField_Data;
-                    if (Convert.ToInt32(meedit60.meedit60.TextCompare.Match_case) == Convert.ToInt32(lOption))
+                    if (Convert.ToInt32(meedit60.meedit60.TextCompare.binary) == Convert.ToInt32(lOption))
                     {
                         ckAddDeleteMatchCase.State = NSCellStateValue.On;
                         ckAddDeleteUseRegularExpressions.State = NSCellStateValue.Off;
                     }
-                    else if (Convert.ToInt32(meedit60.meedit60.TextCompare.UsingRegular_Expressions) == Convert.ToInt32(lOption)){
+                    else if (Convert.ToInt32(meedit60.meedit60.TextCompare.regex) == Convert.ToInt32(lOption)){
                         ckAddDeleteMatchCase.State = NSCellStateValue.Off;
                         ckAddDeleteUseRegularExpressions.State = NSCellStateValue.On;
                     }
@@ -1908,12 +1908,12 @@ namespace Mac_MarcEdit
                 ck_SubfieldEdit_Delete_invalid_chars.State = NSCellStateValue.On;
             }
 
-            if (Convert.ToInt32(meedit60.meedit60.TextCompare.UsingRegular_Expressions) == lOption)
+            if (Convert.ToInt32(meedit60.meedit60.TextCompare.regex) == lOption)
             {
                 ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
                 ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
             }
-            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.Match_case) == lOption)
+            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.binary) == lOption)
             {
                 ckEditSubfieldsMatchCase.State = NSCellStateValue.On;
                 ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;
@@ -1950,12 +1950,12 @@ namespace Mac_MarcEdit
             txtEditSubfieldFieldData.StringValue = sFind;
             txtEditSubfieldReplaceWith.StringValue = sReplace;
             this.SuppressMessages = true;
-            if (Convert.ToInt32(meedit60.meedit60.TextCompare.UsingRegular_Expressions) == lOption)
+            if (Convert.ToInt32(meedit60.meedit60.TextCompare.regex) == lOption)
             {
                 ckEditSubfieldsMatchCase.State = NSCellStateValue.Off;
                 ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.On;
             }
-            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.Match_case) == lOption)
+            else if (Convert.ToInt32(meedit60.meedit60.TextCompare.binary) == lOption)
             {
                 ckEditSubfieldsMatchCase.State = NSCellStateValue.On;
                 ckEditSubfieldsUseRegularExpressions.State = NSCellStateValue.Off;

@@ -525,7 +525,7 @@ namespace Mac_MarcEdit {
 			string marcFile = clsHelp.GenerateTempFile();
 			SaveFile(marcFile, false, false);
 			meedit60.meedit60 mobj = clsHelp.CreateMEditObject(pEncoding);
-			dataoutput = mobj.LDR_AddField(ref marcFile, ref Data, ref Changes);
+			dataoutput = mobj.LDR_AddField(ref marcFile, ref Data, out Changes);
 			
 			
 			// When changes were made, the temp file and output go to the undo point. Otherwise
@@ -742,7 +742,7 @@ namespace Mac_MarcEdit {
 			int eCounter = 0;
 			bool isError = false;
 		
-			Errors = meditobject.ReplaceNRCNotations(sFile, ref isError, ref eCounter, true);
+			Errors = meditobject.ReplaceNRCNotations(sFile, out isError, out eCounter, true);
 			
 			// isError signals that entities were found and replaced. Only then is an undo point
 			// set; otherwise the temp files are removed.
@@ -861,7 +861,7 @@ namespace Mac_MarcEdit {
 			int eCounter = 0;
 			bool isError = false;
 			
-			Errors = meditobject.CleanISBDCharaters(sFile, hshReplacements, ref isError, ref eCounter, true);
+			Errors = meditobject.CleanISBDCharaters(sFile, hshReplacements, out isError, out eCounter, true);
 			
 			if (isError && Errors.Length > 0){
 				// Here the result file is passed first and the temp input second, the reverse of
@@ -908,7 +908,7 @@ namespace Mac_MarcEdit {
 			
 			bool isError = false;
 			
-			Errors = meditobject.FixLeftRightParen(sFile, ref isError, true);
+			Errors = meditobject.FixLeftRightParen(sFile, out isError, true);
 			
 			if (isError && Errors.Length > 0){
 				clsHelp.SetSpecialUndo(this, 1, Errors, sFile);

@@ -7,7 +7,6 @@ using System.Threading;
 
 using AppKit;
 using Foundation;
-using CoreFoundation;
 using CoreGraphics;
 
 
@@ -318,7 +317,7 @@ namespace Mac_MarcEdit {
 			string isSpec = "";
 			int iSpec = 0;
 			bool isChange = false;
-			isSpec = bridge.CleanSmartCharaters(TmpFile, objTable, ref isChange, ref iSpec, true);
+			isSpec = bridge.CleanSmartCharaters(TmpFile, objTable, out isChange, out iSpec, true);
 
 			// Undo is recorded only when something changed. Otherwise both temp files are deleted.
 			if (isChange && isSpec.Length > 0)
@@ -375,7 +374,7 @@ namespace Mac_MarcEdit {
 					bridge.FileEncoding = pEncoding;
 				string isSpec = "";
 				int iSpec = 0;
-				isSpec = bridge.RemoveBlankLines(ref TmpFile, ref iSpec, true);
+				isSpec = bridge.RemoveBlankLines(ref TmpFile, out iSpec, true);
 
 				// Undo is recorded only when at least one line was removed. Otherwise the temp
 				// outputs are discarded.

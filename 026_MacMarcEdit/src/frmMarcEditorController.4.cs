@@ -1025,7 +1025,7 @@ namespace Mac_MarcEdit
             int iItems = 0;
 
 
-            BackUp = ME.RemoveEmptyField_Subfield(ref ofile, ref iItems);
+            BackUp = ME.RemoveEmptyField_Subfield(ref ofile, out iItems);
 
             // The undo step is recorded only when something was actually removed and a backup path
             // came back.

@@ -724,8 +724,8 @@ namespace Mac_MarcEdit
             int[] iValues = new int[2];
             int iChanges = 0;
             iValues[0] = 0;
-            iValues[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.RegularExpression);
-            string tmpFile = the_OP.Edit_Subfield(ref sFile, ref sValues, ref iValues, ref iChanges, true);
+            iValues[1] = Convert.ToInt32(meedit60.meedit60.TextCompare.regex);
+            string tmpFile = the_OP.Edit_Subfield(ref sFile, ref sValues, ref iValues, out iChanges, true);
 
             if (iChanges > 0)
             {

@@ -8,9 +8,6 @@ using System.Collections;
 using System.Collections.Generic;
 using AppKit;
 using Foundation;
-using about;
-using marcprofiles;
-using globalmacinterface;
 using Interfaces;
 
 namespace Mac_MarcEdit

@@ -4,9 +4,6 @@ using System.IO;
 using System.Text;
 using AppKit;
 using Foundation;
-using Mac_MarcEdit.Controllers;
-using MarcEditMac;
-using mnpPrefs;
 namespace Mac_MarcEdit {
 	public partial class frmMarcEditorController : NSWindowController, Interfaces.IHost {
 			

@@ -7,8 +7,6 @@ namespace Mac_MarcEdit {
     using ObjCRuntime;
     using System.Xml.Serialization;
     using System.Linq.Expressions;
-    using MarcEditInterfaces;
-    using OCLCAPI;
 
     public class TextViewDelegate : NSTextViewDelegate {
         frmMarcEditorController pEditor;

@@ -1,12 +1,10 @@
 using System;
 using System.Text;
 using AppKit;
-using Xamarin.Mac;
 using Foundation;
 using System.IO;
 using System.Diagnostics;
 using Newtonsoft.Json;
-using Core;
 using System.Web;
 
 
@@ -552,7 +550,7 @@ namespace Mac_MarcEdit {
 
 			int intChanges = 0;
 
-			string specialUndoFile = h.CreateMEditObject(pEncoding).DeleteRecords(ref tempFile, ref range, ref intChanges);
+			string specialUndoFile = h.CreateMEditObject(pEncoding).DeleteRecords(ref tempFile, ref range, out intChanges);
 
 			// When records were removed, the temp file and its undo file pass to the special-undo
 			// handler. Otherwise both files are deleted here so no temp files are left behind.
@@ -600,7 +598,7 @@ namespace Mac_MarcEdit {
 			}
 
 			int intChanges = 0;
-			string specialUndoFile = h.CreateMEditObject(pEncoding).DeleteRecordsWithInvalidCharacters(ref tempFile, ref badFile, ref range, ref intChanges);
+			string specialUndoFile = h.CreateMEditObject(pEncoding).DeleteRecordsWithInvalidCharacters(ref tempFile, ref badFile, ref range, out intChanges);
 
 			// The same cleanup rule as deletion by range applies: keep both files for undo when
 			// something changed, otherwise delete them.

@@ -8,7 +8,6 @@ using Foundation;
 using CoreGraphics;
 using ObjCRuntime;
 using System.IO;
-using MarcEditMac;
 using System.Text;
 using oai2;
 
@@ -446,12 +445,12 @@ namespace Mac_MarcEdit
 
 					xWalk = txtCrossWalkPath.StringValue;
 					mXML = "";
-					mXML = MarcEditMac.clsGlobal.MARCXMLPath;
+					mXML = clsGlobal.MARCXMLPath;
 					if ((bool)(!File.Exists(mXML) & File.Exists(mcode.XSLTPath() + "MARC21slim2Mnemonic.xsl")))
 					{
 						cxmlini.SaveSettings(mcode.XMLPath(), "xslt", "marcxml", mcode.XSLTPath() + "MARC21slim2Mnemonic.xsl");
 					}
-					mXML = MarcEditMac.clsGlobal.MARCXMLPath;
+					mXML = clsGlobal.MARCXMLPath;
 
 					string sSAX = "";
 					cxmlini.GetSettings(mcode.XMLPath(), "settings", "marcxml_sax", "1", ref sSAX);

@@ -1,6 +1,5 @@
 using System;
 using Foundation;
-using mnUtilities;
 
 namespace Mac_MarcEdit
 {

@@ -2,7 +2,6 @@ using System;
 using Foundation;
 using AppKit;
 using System.Collections;
-using mnUtilities;
 using System.Reflection;
 using System.IO;
 using System.Diagnostics;

@@ -685,11 +685,11 @@ namespace Mac_MarcEdit
 						if (lFile.EndsWith("mrc"))
 						{
 							//Since the destination is binary, we'll save as mnemonic and then convert to binary once the rda processing is complete.
-							objE.AACR2TwoRDA(temp_file, temp_filed, RDARules, abbrev_path, fields_path, ref rda_err);
+							objE.AACR2TwoRDA(temp_file, temp_filed, RDARules, abbrev_path, fields_path, out rda_err);
 							m_engine.ReadMnemonic(ref temp_filed, ref lFile, out rCount);
 						} else {
 							//Process the mnemonic file directly to the destination.
-							objE.AACR2TwoRDA(temp_file, txtSave.StringValue, RDARules, abbrev_path, fields_path, ref rda_err);
+							objE.AACR2TwoRDA(temp_file, txtSave.StringValue, RDARules, abbrev_path, fields_path, out rda_err);
 						}
 
                         // Temp files are removed on a best-effort basis; a failed delete is
@@ -722,7 +722,7 @@ namespace Mac_MarcEdit
                 else
                 {
                     //Otherwise, just process the file as-is.
-                    objE.AACR2TwoRDA(txtSource.StringValue, txtSave.StringValue, RDARules, abbrev_path, fields_path, ref rda_err);
+                    objE.AACR2TwoRDA(txtSource.StringValue, txtSave.StringValue, RDARules, abbrev_path, fields_path, out rda_err);
                 }
             }
             else
@@ -734,7 +734,7 @@ namespace Mac_MarcEdit
                 string temp_file = m.GenerateTempFile();
                 MarcEditor_Window.SaveFile(temp_file, false, false);
                 string temp_res = m.GenerateTempFile();
-                string res = objE.AACR2TwoRDA(temp_file, temp_res, RDARules, abbrev_path, fields_path, ref rda_err);
+                string res = objE.AACR2TwoRDA(temp_file, temp_res, RDARules, abbrev_path, fields_path, out rda_err);
                 m.SetSpecialUndo(MarcEditor_Window, 1, temp_file, res);
             }
 

@@ -9,7 +9,6 @@ using System.CodeDom.Compiler;
 
 namespace Mac_MarcEdit
 {
-	[Register ("frmResultsController")]
 	partial class frmResultsController
 	{
 		[Outlet]
@@ -77,7 +76,6 @@ namespace Mac_MarcEdit
 	{
 	}
 
-	[Register ("frmValidatorController")]
 	partial class frmValidatorController
 	{
 		[Outlet]

@@ -229,19 +229,19 @@ namespace Mac_MarcEdit
             switch (this.cmbOutput.StringValue.ToLower())
             {
                 case "csv":
-                    f = sparql.RESULT_FORMATS.CSV;
+                    f = sparql.RESULT_FORMATS.csv;
                     break;
                 case "xml":
-                    f = sparql.RESULT_FORMATS.XML;
+                    f = sparql.RESULT_FORMATS.xml;
                     break;
                 case "json":
-                    f = sparql.RESULT_FORMATS.JSON;
+                    f = sparql.RESULT_FORMATS.json;
                     break;
                 case "rdf":
-                    f = sparql.RESULT_FORMATS.RDF;
+                    f = sparql.RESULT_FORMATS.rdfxml;
                     break;
                 default:
-                    f = sparql.RESULT_FORMATS.JSON;
+                    f = sparql.RESULT_FORMATS.json;
                     break;
             }
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Foundation;
 using AppKit;
-using Mac_Mengine;
-using Mac_MEParser;
 using System.IO.Compression;
 using ICSharpCode.SharpZipLib.Zip;
 

@@ -5,7 +5,6 @@ using AppKit;
 using ObjCRuntime;
 using System.Collections;
 using System.Collections.Generic;
-using MarcEditMac;
 using System.IO;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;

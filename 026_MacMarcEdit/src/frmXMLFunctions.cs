@@ -3,7 +3,6 @@ using System.Linq;
 
 using Foundation;
 using AppKit;
-using MarcEditCore;
 
 namespace Mac_MarcEdit
 {

@@ -5,9 +5,7 @@ using System.Linq;
 using System.Text;
 using Foundation;
 using AppKit;
-using MarcEditCore;
 using System.IO;
-using CustomControls;
 
 namespace Mac_MarcEdit
 {

@@ -5,8 +5,6 @@ using System.Collections;
 using System.IO;
 using System.Text;
 using System.Xml;
-using plugins;
-using MarcEdit.Integration;
 using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Foundation;
 using AppKit;
 using ObjCRuntime;
 using CoreGraphics;
-using UniformTypeIdentifiers;
 using uint32_t = System.UInt32;
 
 namespace Mac_MarcEdit

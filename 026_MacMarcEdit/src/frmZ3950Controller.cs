@@ -9,12 +9,10 @@ using System.IO;
 
 using System.Xml.Serialization;
 
-using CoreFoundation;
 using Foundation;
 using AppKit;
 using CoreGraphics;
 
-using MarcEditRes;
 using Zoom.Net;
 
 namespace Mac_MarcEdit

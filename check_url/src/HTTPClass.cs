@@ -18,7 +18,8 @@ namespace check_url
 	/// </summary>
 	public class HTTPClass
 	{
-		public enum REPORT_TYPE { html, xml }
+		public enum REPORT_TYPE { html, xml, STANDARD_REPORT = html, THREADED_REPORT = xml }
+		public System.Net.IWebProxy PublicProxy;
 
 		public event ProcessedRecord UpdateStatus;
 
