@@ -1,4 +1,5 @@
 using PdfSharp.Drawing;
+using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Filters;
 using PdfSharp.Pdf.Advanced;
@@ -89,6 +90,10 @@ namespace belveVel.Pdf
         public bool Init(string strFileName)
         {
             m_FileName = strFileName;
+            if (GlobalFontSettings.FontResolver == null)
+            {
+                GlobalFontSettings.FontResolver = new CFontResolver();
+            }
             m_pdfDocument = new PdfDocument();
             // PDFsharp holds the version as an integer; 17 means PDF 1.7.
             m_pdfDocument.Version = 17;
@@ -121,12 +126,12 @@ namespace belveVel.Pdf
             if (bPdfA)
             {
                 m_pdfDocument.SetPdfA();
-                m_uaManager = UAManager.ForDocument(m_pdfDocument);
-                m_uaManager.SetDocumentLanguage("de-DE");
-                // The structure tree is still built while pages are written. It is only removed
-                // during save when UA information is turned off.
-                m_pdfDocument.PrepareForSave_RemoveUAManagerStructures =
-                    !bEnableUAInformation;
+                // The structure tree is only built when UA information is wanted.
+                if (bEnableUAInformation)
+                {
+                    m_uaManager = UAManager.ForDocument(m_pdfDocument);
+                    m_uaManager.SetDocumentLanguage("de-DE");
+                }
             }
         }
 
@@ -173,6 +178,13 @@ namespace belveVel.Pdf
                 // Save and Close only run after at least one NewPage. With no page no file is
                 // written, yet the method still returns true.
                 m_pdfDocument.Save(m_FileName);
+                if (m_MetadataReference != null)
+                {
+                    // PDFsharp links its own XMP as /Metadata on every save; an incremental update
+                    // puts the template's stream in place of that object.
+                    PdfReference xmpReference = ((PdfDictionary)pdfDocument.Internals.Catalog).Elements.GetReference("/Metadata");
+                    AppendStreamUpdate(xmpReference.ObjectNumber, ((PdfDictionary)m_MetadataReference.Value).Stream.Value);
+                }
                 m_pdfDocument.Close();
             }
 
@@ -382,6 +394,35 @@ namespace belveVel.Pdf
             // have already been added to the document.
             m_EmbeddedFileReferences.Add(bsEmbeddedName, filespecDictionary.Reference);
             return true;
+        }
+
+        /// <summary>
+        /// Appends a new version of object nObject, a /Metadata stream, with its xref section and a
+        /// trailer that points back at the file's last one (PDF incremental update).
+        /// </summary>
+        private void AppendStreamUpdate(int nObject, byte[] content)
+        {
+            byte[] file = File.ReadAllBytes(m_FileName);
+            int nTail = Math.Min(1024, file.Length);
+            string tail = Encoding.ASCII.GetString(file, file.Length - nTail, nTail);
+            int nTrailer = tail.LastIndexOf("trailer");
+            int nStartXref = tail.LastIndexOf("startxref");
+            string trailer = tail.Substring(nTrailer + 7, nStartXref - nTrailer - 7);
+            trailer = trailer.Substring(0, trailer.LastIndexOf(">>")).Trim();
+            string prev = tail.Substring(nStartXref + 9).Replace("%%EOF", "").Trim();
+            using (FileStream fs = new FileStream(m_FileName, FileMode.Append))
+            {
+                long nObjectPos = fs.Length + 1;
+                byte[] head = Encoding.ASCII.GetBytes("\n" + nObject + " 0 obj\n<</Type/Metadata/Subtype/XML/Length " + content.Length + ">>\nstream\n");
+                fs.Write(head, 0, head.Length);
+                fs.Write(content, 0, content.Length);
+                byte[] end = Encoding.ASCII.GetBytes("\nendstream\nendobj\n");
+                fs.Write(end, 0, end.Length);
+                long nXref = fs.Position;
+                byte[] xref = Encoding.ASCII.GetBytes("xref\n0 1\n0000000000 65535 f \n" + nObject + " 1\n" + nObjectPos.ToString("D10") +
+                    " 00000 n \ntrailer\n" + trailer + "/Prev " + prev + ">>\nstartxref\n" + nXref + "\n%%EOF\n");
+                fs.Write(xref, 0, xref.Length);
+            }
         }
 
         /// <summary>

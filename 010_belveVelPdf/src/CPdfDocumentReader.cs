@@ -207,14 +207,14 @@ namespace belveVel.Pdf
 						{
 							// Only Flate is undone; any other filter, or further filters in an
 							// array, leave the bytes written as they are stored.
-							bytes = ((Filter)new FlateDecode()).Decode(bytes, null);
+							bytes = ((Filter)new FlateDecode()).Decode(bytes, (FilterParms)null);
 						}
 					}
 					else
 					{
 						if (((object)pdfDictionary.Elements["/Filter"]).ToString() == "/FlateDecode")
 						{
-							bytes = ((Filter)new FlateDecode()).Decode(bytes, null);
+							bytes = ((Filter)new FlateDecode()).Decode(bytes, (FilterParms)null);
 						}
 					}
 				}

@@ -256,7 +256,7 @@ namespace belveVel
         // invoke CommonDialog:OpenFile
         public static string AskOpenFileName(string bsFileName, string bsExtension)
         {
-            OpenFileDialog dlg = new OpenFileDialog();
+            System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
             dlg.Filter = bsExtension + "-Dateien (*." + bsExtension + ")|*." + bsExtension +
                 "|alle Dateien (*.*)|*.*";
             dlg.FileName = bsFileName;
@@ -275,7 +275,7 @@ namespace belveVel
         // Speicherdialog für Datei
         public static string AskSaveFileName(string bsFileName, string bsExtension)
         {
-            SaveFileDialog dlg = new SaveFileDialog();
+            System.Windows.Forms.SaveFileDialog dlg = new System.Windows.Forms.SaveFileDialog();
             dlg.Filter = bsExtension + "-Dateien (*." + bsExtension + ")|*." + bsExtension +
                 "|alle Dateien (*.*)|*.*";
             dlg.FileName = bsFileName;

@@ -19,7 +19,7 @@ namespace lanlaNix
     {
         bool m_bEnableMessages = true;
         craftsMgt.craftsMgtConfigData m_config;
-        syraNia.IsaDb22Env m_database;
+        saRecordLib.IsaDb22Env m_database;
         bool m_bEnableXbs;
         bool m_bEnableCrystalReports;
 
@@ -49,7 +49,7 @@ namespace lanlaNix
             {
                 // A direct cast, so an object that is not an IsaDb22Env throws
                 // InvalidCastException, which is caught and reported as false.
-                m_database = (syraNia.IsaDb22Env)DbEnv;
+                m_database = (saRecordLib.IsaDb22Env)DbEnv;
                 return true;
             }
             catch (Exception e)

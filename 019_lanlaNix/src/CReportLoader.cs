@@ -230,8 +230,8 @@ namespace lanlaNix
             if (cfg != null)
             {
                 string vvdir = cfg.workDir;
-                string crystal = Path.GetFullPath(Path.Combine(vvdir, "..\\crystal"));
-                string report = Path.GetFullPath(Path.Combine(vvdir, "..\\report"));
+                string crystal = Path.GetFullPath(Path.Combine(vvdir, "..", "crystal"));
+                string report = Path.GetFullPath(Path.Combine(vvdir, "..", "report"));
                 string reportGlobal = Path.Combine(craftsMgtTools.GetMainModulePath(), "report");
                 return crystal + ";" + report + ";" + reportGlobal;
             }
@@ -254,7 +254,7 @@ namespace lanlaNix
             {
                 // Falls back to the shared report library, so a report name without a file of its
                 // own is then looked up inside that library.
-                string bsDefault = craftsMgtTools.GetMainModulePath() + @"report\ReportLibrary.dll";
+                string bsDefault = Path.Combine(craftsMgtTools.GetMainModulePath(), "report", "ReportLibrary.dll");
                 if (File.Exists(bsDefault)) bsReportFile = bsDefault;
             }
             return bsReportFile;
@@ -265,8 +265,7 @@ namespace lanlaNix
             string bsSearchFile = FindFile(bsName, ".res", bsPath);
             if (string.IsNullOrEmpty(bsSearchFile))
             {
-                // Plain concatenation, so the main module path must end with a separator.
-                string default_res = craftsMgtTools.GetMainModulePath() + @"report\resources\" + bsName + ".res";
+                string default_res = Path.Combine(craftsMgtTools.GetMainModulePath(), "report", "resources", bsName + ".res");
                 if (File.Exists(default_res)) bsSearchFile = default_res;
             }
             return bsSearchFile;
@@ -280,7 +279,7 @@ namespace lanlaNix
             // An empty path searches only the report folder beside this assembly.
             if (string.IsNullOrEmpty(bsPath))
             {
-                bsPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\report";
+                bsPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "report");
             }
 
             

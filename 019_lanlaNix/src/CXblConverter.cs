@@ -40,10 +40,10 @@ namespace lanlaNix
         public bool Convert(string bsSourceCode, string bsOrgFileName)
         {
             var bsFullFileName = Path.GetFullPath(bsOrgFileName);
-            // The class name is the file name after the last backslash, with dots turned into
+            // The class name is the file name without its folder, with dots turned into
             // underscores and lowercased, so "Report.xbs" becomes "report_xbs". The resource name
             // swaps the "_xbs" suffix for ".res".
-            string bsClassName = bsOrgFileName.Substring(bsOrgFileName.LastIndexOf('\\') + 1).Replace('.', '_').ToLowerInvariant();
+            string bsClassName = Path.GetFileName(bsOrgFileName).Replace('.', '_').ToLowerInvariant();
             string bsResourceName = bsClassName.Replace("_xbs", ".res").ToLowerInvariant();
 
             // The wrapper is added only on success. On failure m_Code keeps the partial body,

@@ -1,4 +1,3 @@
-using System.Data.Odbc;
 using lanlaNix.Interfaces;
 
 namespace lanlaNix.modules

@@ -1,5 +1,4 @@
 using lanlaNix.Interfaces;
-using System.Xml.Serialization;
 
 namespace lanlaNix.modules
 {

@@ -1,17 +1,30 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace craftsMgt.Database
 {
     /// <summary>
     /// SQL queries of the report engine over the crafts database (the SQLite stand-in of the SQL
-    /// environment: its file is also attached as "dbo", so "dbo.ut_X" names a table as on SQL Server).
+    /// environment: its file is also attached as "dbo", so "dbo.ut_X" names a table as on SQL Server,
+    /// and the SQL Server functions the reports use, convert(datetime, text, 120), YEAR, MONTH and
+    /// DAY, work on the dates stored as "yyyy-MM-dd").
     /// </summary>
     public partial class ClassicDatabase
     {
+        static bool s_bFunctions;
+
         public IcraftsMgtSQLResult ExecuteQuery(string bsSql)
         {
+            if (!s_bFunctions)
+            {
+                SqliteFunction.RegisterFunction(typeof(SqlConvert));
+                SqliteFunction.RegisterFunction(typeof(SqlYear));
+                SqliteFunction.RegisterFunction(typeof(SqlMonth));
+                SqliteFunction.RegisterFunction(typeof(SqlDay));
+                s_bFunctions = true;
+            }
             var result = new craftsMgtSQLResult();
             using (var conn = new SqliteConnection(sqlConnectString))
             {
@@ -24,7 +37,8 @@ namespace craftsMgt.Database
                 }
                 using (var cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = bsSql;
+                    // SQL Server's convert(datetime, ...) names its target type as a word; SQLite reads a text.
+                    cmd.CommandText = Regex.Replace(bsSql, @"convert\s*\(\s*datetime\s*,", "convert('datetime',", RegexOptions.IgnoreCase);
                     using (var reader = cmd.ExecuteReader())
                     {
                         while (reader.Read())
@@ -42,6 +56,30 @@ namespace craftsMgt.Database
             }
             return result;
         }
+    }
+
+    [SqliteFunction(Name = "convert", Arguments = 3, FuncType = FunctionType.Scalar)]
+    internal class SqlConvert : SqliteFunction
+    {
+        public override object Invoke(object[] args) { return args[1]; }
+    }
+
+    [SqliteFunction(Name = "YEAR", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class SqlYear : SqliteFunction
+    {
+        public override object Invoke(object[] args) { return craftsMgtTools.DateFromString(Convert.ToString(args[0])).Year; }
+    }
+
+    [SqliteFunction(Name = "MONTH", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class SqlMonth : SqliteFunction
+    {
+        public override object Invoke(object[] args) { return craftsMgtTools.DateFromString(Convert.ToString(args[0])).Month; }
+    }
+
+    [SqliteFunction(Name = "DAY", Arguments = 1, FuncType = FunctionType.Scalar)]
+    internal class SqlDay : SqliteFunction
+    {
+        public override object Invoke(object[] args) { return craftsMgtTools.DateFromString(Convert.ToString(args[0])).Day; }
     }
 
     internal class craftsMgtSQLResult : IcraftsMgtSQLResult

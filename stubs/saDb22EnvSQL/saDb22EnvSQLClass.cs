@@ -334,6 +334,8 @@ namespace saRecordLib
                     env.Execute("ALTER TABLE [" + SqlName + "] ADD COLUMN [_K" + k + "] TEXT NOT NULL DEFAULT ''");
                     env.Execute("CREATE INDEX IF NOT EXISTS [Ik_" + Alias + "_" + k + "] ON [" + SqlName + "] (_K" + k + ", RecId)");
                 }
+            // The schema's dedicated view [Alias] over the table (006's TableDefinition writes it too).
+            env.Execute("CREATE VIEW IF NOT EXISTS [" + Alias + "] AS SELECT * FROM [" + SqlName + "]");
             string bsRows = Path.ChangeExtension(m_StructFile, ".csv");
             if (bNew && File.Exists(bsRows))
             {

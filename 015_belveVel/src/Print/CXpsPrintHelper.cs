@@ -23,6 +23,30 @@ namespace belveVel.Print {
 
 
 
+    /// <summary>
+    /// Writes the document sequence to the queue. The ticket (may be null) applies to the sequence
+    /// and its documents; with bAutoOrientation each page gets its own orientation.
+    /// </summary>
+    public bool PrintToQueue(PrintQueue pq, PrintTicket pt, FixedDocumentSequence ds, bool bAutoOrientation) {
+      m_paginator = ds.DocumentPaginator;
+      m_printTicket = pt;
+      m_bAutoOrientation = bAutoOrientation;
+      m_PageIndexTicketEvent = 0;
+      m_PageCount = m_paginator.PageCount;
+      try {
+        var xdwPrint = PrintQueue.CreateXpsDocumentWriter(pq);
+        xdwPrint.WritingPrintTicketRequired += xdwPrint_WritingPrintTicketRequired;
+        xdwPrint.Write(ds);
+        return true;
+      }
+      catch (Exception ex) {
+        CXpsPrint.OnException(ex);
+        return false;
+      }
+    }
+
+
+
     void xdwPrint_WritingPrintTicketRequired(object sender, WritingPrintTicketRequiredEventArgs e) {
       PrintTicket pt;
       DocumentPage dp;

@@ -289,7 +289,7 @@ namespace belveVel.Xps
         /// </summary>
         private XpsFontMapEntry GetFontMapEntryByAlias(string strAlias)
         {
-            string sKey = Global.MakeFontKey(strAlias, false);
+            string sKey = Global.MakeFontKey(strAlias, false, false);
             if (GetFontList().ContainsKey(sKey))
                 return GetFontList()[sKey];
             if (RegisterFontRessource(strAlias))
@@ -308,7 +308,7 @@ namespace belveVel.Xps
         /// </summary>
         private bool RegisterFontRessource(string strAlias, string strSourceFileName = null)
         {
-            string sKey = Global.MakeFontKey(strAlias, false);
+            string sKey = Global.MakeFontKey(strAlias, false, false);
             if (GetFontList().ContainsKey(sKey))
                 return true;
             if (m_Document.FontMap.ContainsKey(sKey))

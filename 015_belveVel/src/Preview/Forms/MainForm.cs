@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using belveVel.Interfaces;
 using belveVel.Print;
 using belveVel.Prt;
-using obsalia.CommonClasses;
 using WinForms = System.Windows.Forms;
 using WPF_Controls = System.Windows.Controls;
 using WPF_Documents = System.Windows.Documents;
