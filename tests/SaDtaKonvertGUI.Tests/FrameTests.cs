@@ -19,6 +19,8 @@ namespace SaDtaKonvertGUI.Tests
         public FrameTests()
         {
             Directory.CreateDirectory(m_Temp);
+            // Mono's file dialog remembers its last folder here and stalls when that folder is gone.
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".mono", "mwf_config"));
             new saGaebTransferSettings().SetTransferImages2Gaeb2k(false);
             m_Frame.Show();
         }
