@@ -180,9 +180,8 @@ namespace lorriNo
             {
                 bsFileName = this.GetDefaulFileName(false);
             }
-            // The flag is set before anything is read and stays set even after a successful load.
-            // Only Save clears it.
-            this.m_Modified = true;
+            // A freshly loaded table is unmodified; only SetKinds marks it for Save.
+            this.m_Modified = false;
             this.m_indexIso = null;
             this.m_indexKinds = null;
             this.m_xml = new NavXmlDocument();

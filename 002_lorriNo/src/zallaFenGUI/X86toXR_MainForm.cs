@@ -209,8 +209,10 @@ namespace zallaFenGUI
 				{
 					DisplayMessages("Die Datei " + bsFileName + " konnte nicht angelegt werden.");
 				}
-
-				DisplayMessages(bsFileName);
+				else
+				{
+					DisplayMessages(bsFileName);
+				}
 			}
 		}
 
@@ -232,8 +234,10 @@ namespace zallaFenGUI
 				{
 					DisplayMessages("Die Datei " + bsFileName + " konnte nicht angelegt werden.");
 				}
-
-				DisplayMessages(bsFileName);
+				else
+				{
+					DisplayMessages(bsFileName);
+				}
 			}
 		}
 

@@ -347,7 +347,7 @@ namespace alvoBex.Intern
         /// <summary>
         /// Compare to doubles (with precision control)
         /// </summary>
-        public static int DoubleCompare(double d1, double d2, int nDec)
+        public static int DoubleCompare(double d1, double d2, int nDec = 4)
         {
             // Both values are formatted to width 14 and compared as text, so two values that round
             // to the same nDec decimals compare equal.
@@ -394,8 +394,8 @@ namespace alvoBex.Intern
         public static string GetModulePath()
         {
             string bsDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            if (bsDir.Substring(bsDir.Length - 1) != @"\")
-                bsDir += @"\";
+            if (bsDir.Substring(bsDir.Length - 1) != Path.DirectorySeparatorChar.ToString())
+                bsDir += Path.DirectorySeparatorChar;
 
             return bsDir;
         }

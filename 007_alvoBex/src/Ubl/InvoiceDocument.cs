@@ -439,7 +439,7 @@ namespace alvoBex.Ubl
 							string Value = Definition._GetPropRaw("matchValue");
 							if (!string.IsNullOrEmpty(Name))
 							{
-								XmlDomHelper Element = Root.GetElement(Name);
+								XmlDomHelper Element = Root.GetElement(Name, null, null);
 								if (Element != null && string.IsNullOrEmpty(Value))
 								{
 									m_DocumentDescription = Definition._GetPropRaw("description");

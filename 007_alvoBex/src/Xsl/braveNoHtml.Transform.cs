@@ -1,6 +1,7 @@
 using alvoBex.Intern;
 using braveNoHtml.Interfaces.Xsl;
 using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 
@@ -27,7 +28,7 @@ namespace alvoBex.Xsl
         }
         public IXslTransformer CreateTransformer_2_0()
         {
-            string bsAssemblyPath = Tools.GetModulePath() + @"Saxon-HE\braveNoHtml.Transform.dll";
+            string bsAssemblyPath = Tools.GetModulePath() + Path.Combine("Saxon-HE", "braveNoHtml.Transform.dll");
             try
             {
                 Assembly.LoadFrom(bsAssemblyPath);
