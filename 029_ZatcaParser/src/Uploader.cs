@@ -6,22 +6,23 @@ using System.Net;
 using System.Net.Cache;
 using System.Text;
 using ZatcaParser.Dtos;
+using ZatcaParser.Extensions;
 
 namespace ZatcaParser
 {
-    public class Uploader : IDisposable
+    public class Uploader : IUploader, IDisposable
     {
         private RestClient restClient;
         /// <summary>
         /// timeout is in seconds, so 30 gives 30000 ms. Unrecognised portal types use
-        /// developer-portal.
+        /// developer-portal. gatewayUrl is the setting that holds the gateway's base address.
         /// </summary>
-        public Uploader(string pluginName, int timeout, EnumZatcaPortalType portalType)
+        public Uploader(string serverName, int timeoutSeconds, EnumZatcaPortalType portalType, string gatewayUrl = null)
         {
             string selectedPortal = "developer-portal";
             switch (portalType)
             {
-                case EnumZatcaPortalType.Core:
+                case EnumZatcaPortalType.Prod:
                     selectedPortal = "core";
                     break;
                 case EnumZatcaPortalType.Simulation:
@@ -33,13 +34,13 @@ namespace ZatcaParser
             ZatcaNotifyHelpers.InfoEventPublish($"ZatcaUploader.ctor started in {selectedPortal} mode.");
             // {path} is filled per request from the command's EnumMember value. Failures come back
             // in the response instead of being thrown, since both Throw flags are off.
-            restClient = new RestClient($"https://gw-fatoora.zatca.gov.sa/e-invoicing/{selectedPortal}/{{path}}")
+            restClient = new RestClient($"{(gatewayUrl ?? "https://gw-fatoora.zatca.gov.sa/e-invoicing").TrimEnd('/')}/{selectedPortal}/{{path}}")
             {
                 ThrowOnAnyError = false,
                 ThrowOnDeserializationError = false,
                 Encoding = Encoding.UTF8,
-                Timeout = timeout * 1000,
-                UserAgent = pluginName,
+                Timeout = timeoutSeconds * 1000,
+                UserAgent = serverName,
                 CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore)
             };
             restClient.UseJson(); // => Used to serialize and deserialize as any object type
@@ -57,13 +58,13 @@ namespace ZatcaParser
             var uri = (EnumCommand)requestBody.GetType().GetProperty("EnumCommand").GetValue(requestBody);
             //Default set for all commands content-type => application/json;charset=UTF-8
             IRestRequest request = new RestRequest(method) { RequestFormat = DataFormat.Json }
-                .AddUrlSegment("path", ZatcaHelpers.GetEnumMemberValue(uri));
+                .AddUrlSegment("path", uri.GetEnumMemberValue());
 
             Dictionary<string, string> httpSegments = (Dictionary<string, string>)requestBody.GetType().GetProperty("Segments").GetValue(requestBody);
             Dictionary<string, string> httpQueryParams = (Dictionary<string, string>)requestBody.GetType().GetProperty("Params").GetValue(requestBody);
             Dictionary<string, string> httpHeaders = (Dictionary<string, string>)requestBody.GetType().GetProperty("Headers").GetValue(requestBody);
 
-            ZatcaNotifyHelpers.DebugEventPublish($"{nameof(CreateRequest)} :: Command {uri} ({ZatcaHelpers.GetEnumMemberValue(uri)}).");
+            ZatcaNotifyHelpers.DebugEventPublish($"{nameof(CreateRequest)} :: Command {uri} ({uri.GetEnumMemberValue()}).");
             ZatcaNotifyHelpers.DebugEventPublish($"{nameof(CreateRequest)} :: Request method: {method}");
 
             if (httpSegments != null)
@@ -108,7 +109,7 @@ namespace ZatcaParser
         /// Request failures never escape: exceptions and error bodies end up in ErrorResponse.
         /// timeOut is in milliseconds and overrides the client timeout for this call.
         /// </summary>
-        public (TResponse, ErrorResponse) SendDirectRequest<TRequest, TResponse>(TRequest request, int? timeOut = null) where TRequest : class where TResponse : class
+        public (TResponse Result, ErrorResponse Error) SendDirectRequest<TRequest, TResponse>(TRequest request, int? timeOut = null) where TRequest : class where TResponse : class
         {
             TResponse retModel = null;
             string jsonResult = string.Empty;
@@ -132,36 +133,30 @@ namespace ZatcaParser
                 }
 
                 jsonResult = response?.Content ?? "No-Content. Probably error.";
+                if (response.StatusCode != HttpStatusCode.OK && response.StatusCode != HttpStatusCode.Accepted)
+                    theErrors.StatusCode = response.StatusCode;
 
                 switch (response.StatusCode)
                 {
                     case HttpStatusCode.OK:
                     case HttpStatusCode.Accepted:
-                        // On success only ComplianceInvoices and ReportingSingleInvoices are
-                        // parsed. Other commands get a null model and no error.
-                        switch (command)
-                        {
-                            case EnumCommand.ComplianceInvoices:
-                            case EnumCommand.ReportingSingleInvoices:
-                                retModel = jsonResult.TryDeserialize<TResponse>();
-                                if (retModel == null) theErrors.Errors.Add($"Unknown OK : See log file.");
-                                break;
-                            default:
-                                break;
-                        }
+                        // On success every command's answer is parsed as TResponse.
+                        retModel = jsonResult.TryDeserialize<TResponse>();
+                        if (retModel == null) theErrors.Errors.Add($"Unknown OK : See log file.");
                         break;
                     case HttpStatusCode.BadRequest:
                         switch (command)
                         {
-                            case EnumCommand.Compliance:
+                            case EnumCommand.CsrCompliance:
                             case EnumCommand.ProductionCsId:
                                 var result = jsonResult.TryDeserialize<BadRequestResponseId>();
                                 if (result == null) theErrors.Errors.Add(jsonResult);
                                 else theErrors.Errors.AddRange(result.Errors);
                                 break;
-                            // For Reporting, a 400 body is parsed as TResponse, the same as a
+                            // For invoices, a 400 body is parsed as TResponse, the same as a
                             // success.
-                            case EnumCommand.Reporting:
+                            case EnumCommand.Compliance:
+                            case EnumCommand.Invoice:
                                 retModel = jsonResult.TryDeserialize<TResponse>();
                                 if (retModel == null) theErrors.Errors.Add($"Unknown OK : See log file.");
                                 break;

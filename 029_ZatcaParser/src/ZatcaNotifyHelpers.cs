@@ -1,3 +1,5 @@
+using EvvoDor;
+
 namespace ZatcaParser
 {
     /// <summary>

@@ -5,7 +5,7 @@ using Resto.Front.Api.ZatcaCashRegSA.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static Resto.Front.Api.ZatcaCashRegSA.Services.ShiftDataManager;
+using Resto.Front.Api.ZatcaCashRegSA.Services.ShiftDataManager;
 using ZatcaParser;
 using Resto.Front.Api.ZatcaCashRegSA.Services.SettingsHangling;
 using Resto.Front.Api.ZatcaCashRegSA.Services;

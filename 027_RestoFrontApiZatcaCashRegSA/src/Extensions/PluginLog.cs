@@ -51,6 +51,22 @@ namespace Resto.Front.Api.ZatcaCashRegSA.Extensions
 			LogMessage(BaseMessage(functionName, lineNumber, filename), $"{errorText}: ERROR: {errorText}:{Serialize(data)}", log.Error);
 		}
 
+		// The same calls on the plug-in's own log (PluginContext.Log), for callers that pass none.
+		public static void StartMethod([CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+			=> PluginContext.Log.DebugInfo("Start", functionName: functionName, lineNumber: lineNumber, filename: filename);
+
+		public static void FinishMethod([CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+			=> PluginContext.Log.DebugInfo("Finish", functionName: functionName, lineNumber: lineNumber, filename: filename);
+
+		public static void DebugInfo(string text, object data = default, [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+			=> PluginContext.Log.DebugInfo(text, data, functionName, lineNumber, filename);
+
+		public static void DebugError(string text, Exception ex, [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+			=> PluginContext.Log.DebugError(text, ex, functionName, lineNumber, filename);
+
+		public static void DebugError(string errorText, object data = default, [CallerMemberName] string functionName = "", [CallerLineNumber] long lineNumber = 0, [CallerFilePath] string filename = "")
+			=> PluginContext.Log.DebugError(errorText, data, functionName, lineNumber, filename);
+
 		private static string Serialize(object data)
 		{
 			if (data == null)

@@ -23,7 +23,7 @@ namespace Resto.Front.Api.ZatcaCashRegSA.Extensions
                 var settings = serviceProvider.GetService<SettingsService>();
                 return new Uploader(
                     serverName: "Zatca CR", timeoutSeconds: settings.ConnectionTimeout
-                    , portalType: settings.PortalType
+                    , portalType: settings.PortalType, gatewayUrl: settings.ZatcaGatewayUrl
                     );
             });
 

@@ -25,7 +25,7 @@ namespace Resto.Front.Api.ZatcaCashRegSA.Migrations
                 {
                     Id = c.Int(nullable: false, identity: true),
                     OrderId = c.Guid(nullable: false),
-                    Qr = c.String(maxLength: 4000),
+                    Content = c.String(maxLength: 4000),
                 })
                 .PrimaryKey(t => t.Id);
             

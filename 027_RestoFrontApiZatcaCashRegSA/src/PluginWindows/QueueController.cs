@@ -11,7 +11,7 @@ using Resto.Front.Api.ZatcaCashRegSA.Extensions;
 
 namespace Resto.Front.Api.ZatcaCashRegSA.PluginWindows
 {
-    public class QueueController : ObservableObject, IDisposable, ICloseable
+    public partial class QueueController : ObservableObject, IDisposable, ICloseable
     {
         [ObservableProperty]
         private ObservableCollection<OrderViewData> _orders = new ObservableCollection<OrderViewData>();

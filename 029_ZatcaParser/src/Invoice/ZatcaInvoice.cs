@@ -8,13 +8,9 @@ using UblSharp;
 using UblSharp.CommonAggregateComponents;
 using UblSharp.CommonBasicComponents;
 using UblSharp.UnqualifiedDataTypes;
-using Zatca.EInvoice.SDK;
-using Zatca.EInvoice.SDK.Contracts;
-using Zatca.EInvoice.SDK.Contracts.Models;
 using System.Text.RegularExpressions;
 using ZatcaParser.Extensions;
 using ZatcaParser.Logging;
-using ZatcaParser.Models;
 
 namespace ZatcaParser.Invoice
 {

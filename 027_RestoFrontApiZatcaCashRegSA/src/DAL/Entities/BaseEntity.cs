@@ -1,4 +1,5 @@
-using System.ComponentModel.DataAnnotations;
+extern alias DataAnnotations;
+using DataAnnotations::System.ComponentModel.DataAnnotations;
 
 namespace Resto.Front.Api.ZatcaCashRegSA.DAL.Entities
 {

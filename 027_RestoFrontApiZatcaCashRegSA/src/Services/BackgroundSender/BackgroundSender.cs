@@ -2,6 +2,7 @@ using System;
 using Resto.Front.Api.ZatcaCashRegSA.Extensions;
 using Resto.Front.Api.ZatcaCashRegSA.Services.XmlDataGenerator;
 using ZatcaParser;
+using ZatcaParser.Extensions;
 using System.Net;
 using System.IO;
 using System.Collections.Generic;
@@ -16,14 +17,12 @@ using System.Threading.Tasks;
 using Resto.Front.Api.Serialization;
 using Resto.Front.Api.ZatcaCashRegSA.Services.ChequeCopyPrinting;
 using System.Xml;
-using Resto.Front.Api.ZatcaCashRegSA.DAL.Models;
 using Resto.Front.Api.ZatcaCashRegSA.Services.SettingsHangling;
 using Resto.Front.Api.ZatcaCashRegSA.Services.ZatcaInvoiceFactory;
 using Resto.Front.Api.ZatcaCashRegSA.Services.ShiftDataManager;
 using Resto.Front.Api.ZatcaCashRegSA.Services.EvvoDor;
 using Resto.Front.Api.ZatcaCashRegSA.Services.EvvoDor.DTO;
 using Microsoft.Extensions.Hosting;
-using Resto.Front.Api.ZatcaCashRegSA.Services.ShiftDataManager.Models;
 
 namespace Resto.Front.Api.ZatcaCashRegSA.Services.BackgroundSender
 {

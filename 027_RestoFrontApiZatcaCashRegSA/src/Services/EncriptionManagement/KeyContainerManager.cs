@@ -124,14 +124,14 @@ namespace Resto.Front.Api.ZatcaCashRegSA.Services.EncriptionManagement
         }
 
         /// <summary>
-        /// Takes the certificate text and parses its UTF-8 bytes. Any failure, including null,
-        /// becomes one generic exception and the original error is dropped.
+        /// Takes the certificate's base64 text and parses its bytes (DER, which Mono reads too). Any
+        /// failure, including null, becomes one generic exception and the original error is dropped.
         /// </summary>
         public DateTime GetIssueDateCertificate(string certificate)
         {
             try
             {
-                var name = Encoding.UTF8.GetBytes(certificate);
+                var name = Convert.FromBase64String(certificate);
                 var cer = new X509Certificate2(name);
                 return cer.NotAfter;
             }

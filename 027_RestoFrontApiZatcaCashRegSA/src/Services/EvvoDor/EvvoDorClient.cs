@@ -17,6 +17,7 @@ using Resto.Front.Api.ZatcaCashRegSA.Services.ShiftDataManager;
 using Resto.Front.Api.ZatcaCashRegSA.Services.EvvoDor.DTO;
 using Resto.Front.Api.ZatcaCashRegSA.Services.ZatcaInvoiceFactory;
 using ZatcaParser.Dtos;
+using ZatcaParser;
 using ZatcaParser.Extensions;
 
 namespace Resto.Front.Api.ZatcaCashRegSA.Services.EvvoDor

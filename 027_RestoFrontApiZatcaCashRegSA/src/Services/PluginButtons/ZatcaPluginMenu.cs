@@ -11,15 +11,13 @@ namespace Resto.Front.Api.ZatcaCashRegSA.Services.PluginButtons
     /// </summary>
     internal class ZatcaPluginMenu : IZatcaPluginMenu
     {
-        private ZatcaCertificates _zatcaCertificates;
+        // Read on each use: Reload (after a new key) replaces the container's instance.
+        private ZatcaCertificates _zatcaCertificates => _keyContainerManager.Certificates;
         private readonly IKeyContainerManager _keyContainerManager;
 
         public ZatcaPluginMenu(IKeyContainerManager keyContainerManager)
         {
             _keyContainerManager = keyContainerManager;
-            // Captured once, so menu state reflects changes only if the container mutates this
-            // same instance.
-            _zatcaCertificates = _keyContainerManager.Certificates;
         }
 
         public IList<PluginMenuItem> GetButtonsByCurrentUserRole()

@@ -175,6 +175,12 @@ namespace Resto.Front.Api.ZatcaCashRegSA.Services.SettingsHangling
         [RequiredSetting]
         public string EInvoiceUrl => Settings.Default.EInvoiceUrl;
 
+        /// <summary>
+        /// Base address of the ZATCA gateway; the portal path (developer-portal, simulation, core) is added to it.
+        /// </summary>
+        [RequiredSetting]
+        public string ZatcaGatewayUrl => Settings.Default.ZatcaGatewayUrl;
+
         [RequiredSetting]
         public string CRNNumber => Settings.Default.CRNNumber;
 

@@ -16,16 +16,15 @@ namespace Resto.Front.Api.ZatcaCashRegSA.Services.XmlDataGenerator
     [BindingConfig(SubSystem.Bootstraper)]
     internal class XmlDataGenerator : IXmlDataGenerator
     {
-        private ZatcaCertificates _certtificates;
+        // Read on each use: onboarding and renewal replace the container's instance.
+        private ZatcaCertificates _certtificates => _keyContainerManager.Certificates;
         private IZatcaStorage _zatcaStorage;
         private IKeyContainerManager _keyContainerManager;
 
         public XmlDataGenerator(IZatcaStorage zatcaStorage, IKeyContainerManager keyContainerManager)
         {
             _zatcaStorage = zatcaStorage;
-            // The certificates are read once at construction, so certificates registered later are
-            // not seen by this instance.
-            _certtificates = keyContainerManager.Certificates;
+            _keyContainerManager = keyContainerManager;
         }
 
         public XmlDocument GetRawXml(InvoiceData invoiceData, ChequeTask chequeTask) 

@@ -1,0 +1,7 @@
+namespace Resto.Front.Api.ZatcaCashRegSA.DAL
+{
+    public interface IDBSizeHandler
+    {
+        DbSizeState CheckDBSizeState(out DBFileState dbSizeState);
+    }
+}

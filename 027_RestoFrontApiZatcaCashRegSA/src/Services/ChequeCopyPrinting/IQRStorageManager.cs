@@ -1,0 +1,11 @@
+using System;
+
+namespace Resto.Front.Api.ZatcaCashRegSA.Services.ChequeCopyPrinting
+{
+    internal interface IQRStorageManager
+    {
+        void SaveQR(Guid orderId, string content);
+        string GetQr(Guid orderId);
+        void Synchronize();
+    }
+}

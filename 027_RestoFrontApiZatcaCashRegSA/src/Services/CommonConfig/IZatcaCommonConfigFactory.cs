@@ -1,0 +1,9 @@
+using ZatcaParser;
+
+namespace Resto.Front.Api.ZatcaCashRegSA.Services.CommonConfig
+{
+    internal interface IZatcaCommonConfigFactory
+    {
+        ZatcaCommonConfig GetConfig();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Resto.Front.Api.ZatcaCashRegSA.Services.PluginButtons
+{
+    internal interface IZatcaPluginMenu
+    {
+        IList<PluginMenuItem> GetButtonsByCurrentUserRole();
+    }
+}

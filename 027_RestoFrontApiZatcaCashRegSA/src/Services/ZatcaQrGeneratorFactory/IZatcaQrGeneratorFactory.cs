@@ -1,0 +1,7 @@
+namespace Resto.Front.Api.ZatcaCashRegSA.Services.ZatcaQrGeneratorFactory
+{
+    internal interface IZatcaQrGeneratorFactory
+    {
+        IQrGenerator GetQrGenerator();
+    }
+}
