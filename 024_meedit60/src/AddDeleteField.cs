@@ -714,6 +714,7 @@ namespace meedit60
 					if (record.Substring(0, 4).ToUpper() == "=LDR" || record.Substring(0, 4) == "=000")
 					{
 						record_index++;
+						bFlag = true;
 					}
 					SW.WriteLine(record);
 				}

@@ -46,31 +46,13 @@ namespace meedit60
 			return helpers.WriteRecords(records, isFile, FileEncoding);
 		}
 
-		// A subfield with an unclosed "(" gets its ")" before any closing punctuation; one with a
-		// stray ")" gets its "(" at the start.
+		// Mnemonic errors: a "{" or "}" that is not part of a mnemonic ("{dollar}", "{U+00E9}") is
+		// written as "{lcub}" or "{rcub}", as the mnemonic text needs it.
 		public string FixLeftRightParen(string sSource, out bool bChanged, bool isFile = true)
 		{
 			int n;
-			string result = EachField(sSource, isFile, line =>
-			{
-				string[] parts = line.Split('$');
-				for (int p = 1; p < parts.Length; p++)
-				{
-					if (parts[p].Length < 2)
-						continue;
-					string code = parts[p].Substring(0, 1), text = parts[p].Substring(1);
-					int open = text.Count(c => c == '('), close = text.Count(c => c == ')');
-					if (open > close)
-					{
-						string end = Regex.Match(text, @"[\s.,;:/]*$").Value;
-						text = text.Substring(0, text.Length - end.Length) + new string(')', open - close) + end;
-					}
-					else if (close > open)
-						text = new string('(', close - open) + text;
-					parts[p] = code + text;
-				}
-				return string.Join("$", parts);
-			}, out n);
+			string result = EachField(sSource, isFile, line => Regex.Replace(line, @"\{[^{}\s]+\}|[{}]",
+				m => m.Length > 1 ? m.Value : (m.Value == "{" ? "{lcub}" : "{rcub}")), out n);
 			bChanged = n > 0;
 			return result;
 		}

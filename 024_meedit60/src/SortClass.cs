@@ -133,21 +133,27 @@ namespace meedit60
 		{
 			tag = tag.TrimStart('=');
 			string code = tag.Length > 4 && tag[3] == '$' ? tag.Substring(4, 1) : null;
-			string line = record.FirstOrDefault(l => helpers.Tag(l).Equals(tag.Substring(0, Math.Min(3, tag.Length)), StringComparison.OrdinalIgnoreCase));
+			// an x in the tag ("1xx") stands for any digit
+			string pattern = "^" + tag.Substring(0, Math.Min(3, tag.Length)).ToLower().Replace("x", "[0-9]") + "$";
+			string line = record.FirstOrDefault(l => System.Text.RegularExpressions.Regex.IsMatch(helpers.Tag(l).ToLower(), pattern));
 			if (line == null)
 				return "";
 			string data = helpers.Data(line);
-			if (code != null)
-			{
-				string[] v = helpers.ExtractSubfield(line, code);
-				return v == null ? "" : v[0];
-			}
 			int skip = 0;
 			if (bNonfiling && data.Length > 2 && char.IsDigit(data[1]))
 				skip = data[1] - '0';
-			if (data.Length > 2 && data[2] == '$')
-				data = data.Substring(2);
-			string text = System.Text.RegularExpressions.Regex.Replace(data, @"\$[a-z0-9]", " ").Trim();
+			string text;
+			if (code != null)
+			{
+				string[] v = helpers.ExtractSubfield(line, code);
+				text = v == null ? "" : v[0];
+			}
+			else
+			{
+				if (data.Length > 2 && data[2] == '$')
+					data = data.Substring(2);
+				text = System.Text.RegularExpressions.Regex.Replace(data, @"\$[a-z0-9]", " ").Trim();
+			}
 			if (skip > 0 && text.Length > skip)
 				text = text.Substring(skip);
 			return text;

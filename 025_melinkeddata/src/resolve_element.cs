@@ -34,8 +34,8 @@ namespace melinked_data
         };
 
         /// <summary>
-        /// Returns the URI, or "" when the service does not know the heading. metadata gets "uri"
-        /// and "label".
+        /// Returns the URI, or "" when the service does not know the heading. metadata gets "X-URI"
+        /// and "X-PrefLabel" (the names of the label service's answer headers).
         /// </summary>
         public string ResolveTerm(string term, LinkResolverService service, string index, ref Hashtable metadata,
             string user, string password, IWebProxy proxy)
@@ -55,8 +55,8 @@ namespace melinked_data
                 string uri = Regex.Replace(end.ToString(), @"\.(html|json|xml)$", "");
                 if (metadata == null)
                     metadata = new Hashtable();
-                metadata["uri"] = uri;
-                metadata["label"] = term.Trim();
+                metadata["X-URI"] = uri;
+                metadata["X-PrefLabel"] = term.Trim();
                 return uri;
             }
             catch

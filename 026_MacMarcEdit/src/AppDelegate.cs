@@ -25,7 +25,7 @@ namespace Mac_MarcEdit
         private void MnuSharedUpdateLinkedDataRulesFile_Activated(object sender, EventArgs e)
         {
             Mac_MarcEdit.helpers h = new Mac_MarcEdit.helpers();
-            string link_data = h.GetURL("http://marcedit.example/software/linked_data_profile.xml");
+            string link_data = h.GetURL(h.ServiceURL("linked_data_rules_url", "http://marcedit.example/software/linked_data_profile.xml"));
             FileInfo fi = new FileInfo(h.ConfigPath() + "linked_data_profile.xml");
 
             if (!link_data.ToLower().StartsWith("error") && fi.Length != link_data.Length)

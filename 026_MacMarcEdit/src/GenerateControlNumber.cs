@@ -214,7 +214,8 @@ namespace Mac_MarcEdit
                 
                   s = s + s2 + Environment.NewLine;
                }
-               else if ((s2.Trim().Length == 0) || (cR.Peek() == -1))
+               // also at the end of the file, so a last record with no blank line after it is written
+               if ((s2.Trim().Length == 0) || (cR.Peek() == -1))
                {
                   if (s.Length > 0)
                   {

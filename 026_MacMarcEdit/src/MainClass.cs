@@ -13,12 +13,24 @@ namespace Mac_MarcEdit
 	static class MainClass
 	{
 		/// <summary>
+		/// Answers code page 0 (the system's own) with the default encoding. Under Mono the code-page
+		/// provider the engines register can't answer it and throws, which breaks zip files and web
+		/// listeners; this one is registered first, so it is asked first.
+		/// </summary>
+		sealed class SystemCodePage : EncodingProvider
+		{
+			public override Encoding GetEncoding(int codepage) { return codepage == 0 ? Encoding.Default : null; }
+			public override Encoding GetEncoding(string name) { return null; }
+		}
+
+		/// <summary>
 		/// Without this attribute, corrupted-state exceptions would skip the catch around the
 		/// application run below.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions]
 		static void Main(string[] args)
 		{
+			Encoding.RegisterProvider(new SystemCodePage());
 			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(AppDomain_CurrentDomain_UnhandledException);
 			AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
 
@@ -315,6 +327,10 @@ namespace Mac_MarcEdit
 			cxmlini.GetSettings(objhelper.XMLPath(), "settings", "recordsperpage", "100", ref strSettings);
 			// Kept as the raw setting string; no numeric check is made here.
 			clsGlobal.RECORDS_PER_PAGE = strSettings;
+
+			// The update notice and the linked-data services are asked at the addresses the settings name.
+			clsGlobal.MacNotificationURI = objhelper.ServiceURL("notification_url", clsGlobal.MacNotificationURI);
+			objhelper.SetLinkedDataHost();
 		}
 	}
 }

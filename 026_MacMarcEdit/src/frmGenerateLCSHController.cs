@@ -324,7 +324,7 @@ namespace Mac_MarcEdit
 
 			try
 			{
-				Zoom.Net.YazSharp.Connection connection = new Zoom.Net.YazSharp.Connection ("lx2.loc.gov", 210);
+				Zoom.Net.YazSharp.Connection connection = new Zoom.Net.YazSharp.Connection (objH.ServiceURL ("lc_z3950_host", "lx2.loc.gov"), Convert.ToInt32 (objH.ServiceURL ("lc_z3950_port", "210")));
 				connection.DatabaseName = "LCDB";
 				connection.Options ["charset"] = "UTF-8";
 				connection.Options ["preferredRecordSyntax"] = "marc21";

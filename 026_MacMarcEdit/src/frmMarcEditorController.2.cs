@@ -346,8 +346,7 @@ namespace Mac_MarcEdit {
 		}
 		
 		/// <summary>
-		/// Although the menu name mentions 0xx fields, this handler calls SortByTitle with the
-		/// title_tag setting and the same flags as MnuRecordOrderTitle_Activated.
+		/// Sorts the 0xx fields inside every record; the other fields keep their places.
 		/// </summary>
 		void MnuRecordSortWithin0xxFields_Activated(object sender, EventArgs e){
 			helpers clsHelp = new helpers();
@@ -369,7 +368,7 @@ namespace Mac_MarcEdit {
 			sFile = clsHelp.GenerateTempFile();
 			SaveFile(sFile, false, false);
 			
-			Errors = meditobject.SortByTitle(ref sFile, title_tag, true, false);
+			Errors = meditobject.Sort0xxFields(ref sFile);
 			
 			if (Errors.Length > 0){
 				clsHelp.SetSpecialUndo(this, 1, sFile, Errors);

@@ -27,7 +27,7 @@ namespace Mac_MarcEdit
 
             helpers oHelper = new helpers();
 
-            cxmlini.GetSettings(oHelper.XMLPath(), "settings", "ils_name", "", ref bIlsname);
+            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "integrations", "ils_name", "", ref bIlsname);
 
             #region Configure ILS records
              // The control-field prompt appears only for Koha, and only while no field has been
@@ -123,7 +123,7 @@ namespace Mac_MarcEdit
                         }
                         else if (PreviousLine.StartsWith("=901"))
                         {
-                            sControl = PreviousLine.Split('$')[1].Substring(3);
+                            sControl = PreviousLine.Split('$')[1].Substring(1);
                         }
                         else
                         {
@@ -185,7 +185,7 @@ namespace Mac_MarcEdit
                             bool bHoldingsFileOnly = false;
 
                             //Decrypt the password
-                            DB_Password = oHelper.Decrypt(DB_Password, "YOUR_DECRYPTION_KEY");
+                            DB_Password = oHelper.Decrypt(DB_Password, clsGlobal.Encryption_Key);
 
                             //Connect to Alma, pass the MARCXML record, get the mmsid id and create the full record for post.
                             alma_api.Bib_Actions alma_connection = new alma_api.Bib_Actions();
@@ -417,14 +417,14 @@ namespace Mac_MarcEdit
                             string ILS_Host = "";
                             string Ignore_SSL_Error = "-1";
 
-                            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "settings", "ils_hostname", "", ref ILS_Host);
-                            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "settings", "ils_username", "", ref DB_Username);
-                            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "settings", "ils_password", "", ref DB_Password);
-                            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "settings", "ils_ignore_ssl", "-1", ref Ignore_SSL_Error);
+                            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "integrations", "ils_hostname", "", ref ILS_Host);
+                            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "integrations", "ils_username", "", ref DB_Username);
+                            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "integrations", "ils_password", "", ref DB_Password);
+                            cxmlini.GetSettings(oHelper.IntegrationConfigPath(), "integrations", "ils_ignore_ssl", "-1", ref Ignore_SSL_Error);
 
 
                             //Decrypt the password
-                            DB_Password = oHelper.Decrypt(DB_Password, "YOUR_DECRYPTION_KEY");
+                            DB_Password = oHelper.Decrypt(DB_Password, clsGlobal.Encryption_Key);
                             // The item-overlay answer is asked once and applies to every record in
                             // this run.
                             bool bOverlayItems = oHelper.MessageBox(this, "Should any item data be updated if present within the records?", "MarcEdit ILS Integration: Update Items?", true, true);

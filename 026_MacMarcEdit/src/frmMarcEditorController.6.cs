@@ -274,7 +274,7 @@ namespace Mac_MarcEdit
                 {
                     if ((sBuffer.ToLower().StartsWith("=ldr")) || (sBuffer.StartsWith("=000")))
                     {
-                        sRecordBuffer = sBuffer;
+                        sRecordBuffer = "";
                     }
                     if (sBuffer.StartsWith("=" + sTag))
                     {

@@ -823,6 +823,7 @@ namespace Mac_MarcEdit
                                 objRich.Value = Buffer;
                             }                          
                         }
+                        sr.Close();
                     }
                     else
                     {

@@ -1198,8 +1198,9 @@ namespace Mac_MarcEdit {
 			this.SaveFile(sfilename, false, false, false, true);
 		}
 
+		// Callers pass a temp copy to work on: the editor keeps its own file.
 		public void SaveFile(string sfilename) {
-			this.SaveFile(sfilename, true, true);
+			this.SaveFile(sfilename, true, false);
 		}
 
 		public void SaveFile(string sfilename, bool showstatus, bool setFileName) {

@@ -284,12 +284,14 @@ namespace Mac_MarcEdit
 			string xml = q.SearchWorldCatMulti (new[] { txtSearch.StringValue }, new[] { type }, "", "&maximumRecords=25");
 			found.Clear ();
 			results.ClearItems ();
-			foreach (Match m in Regex.Matches (xml ?? "", @"<(\w+:)?record[\s>][\s\S]*?</(\w+:)?record>"))
+			var doc = new XmlDocument { XmlResolver = null };
+			try { doc.LoadXml (xml ?? ""); } catch { }
+			// the MARCXML records inside the SRU answer's record elements
+			foreach (XmlElement r in doc.GetElementsByTagName ("record", "http://www.loc.gov/MARC21/slim"))
 			{
-				if (m.Value.IndexOf ("MARC21/slim") < 0 && m.Value.IndexOf ("tag=") < 0) continue;
-				found.Add (m.Value);
-				var title = Regex.Match (m.Value, "tag=\"245\"[\\s\\S]*?code=\"a\">([^<]*)<");
-				results.Add (new TObject (OCLCRecords.Number (m.Value), title.Groups [1].Value));
+				found.Add (r.OuterXml);
+				var title = Regex.Match (r.OuterXml, "tag=\"245\"[\\s\\S]*?code=\"a\">([^<]*)<");
+				results.Add (new TObject (OCLCRecords.Number (r.OuterXml), title.Groups [1].Value));
 			}
 			results.ReloadData ();
 			if (found.Count == 0) new helpers ().MessageBox (this, "No records were found.\n" + q.LastError, "", false, false);

@@ -399,10 +399,8 @@ namespace Mac_MarcEdit
 								containedItem.column10 = drQuickTest.GetValue(i).ToString();
 								break;
 							}
-
-
-							tablequeryResults.Add(containedItem);
 						}
+						tablequeryResults.Add(containedItem);
 					}
 				}
 

@@ -183,8 +183,9 @@ namespace Mac_MarcEdit
                             recordWriter.Write(sConverted);
                             recordWriter.Close();
 
+                            // The converted record is mnemonic text, so it is compiled as mnemonic.
                             string sRecordMARC = h.GenerateTempFile();
-                            objEngine.ReadMARCXMLtoMARC(ref sRecordXML, ref sRecordMARC, out iCount);
+                            objEngine.ReadMnemonic(ref sRecordXML, ref sRecordMARC, out iCount);
 
                             StreamReader recordReader = new StreamReader(sRecordMARC, new UTF8Encoding(false), false);
                             string sMARC = recordReader.ReadToEnd();

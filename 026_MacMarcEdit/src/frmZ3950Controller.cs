@@ -123,7 +123,7 @@ namespace Mac_MarcEdit
             cxmlini.GetSettings(m_help.IntegrationConfigPath(), "integrations", ils_prefix + "username", "", ref username);
             cxmlini.GetSettings(m_help.IntegrationConfigPath(), "integrations", ils_prefix + "password", "", ref password);
             cxmlini.GetSettings(m_help.IntegrationConfigPath(), "integrations", ils_prefix + "ignore_ssl", "-1", ref ignore_ssl);
-            password = m_help.Decrypt(password, "YOUR_ENCRYPTION_KEY");
+            password = m_help.Decrypt(password, clsGlobal.Encryption_Key);
 
             alma_api.Bib_Actions Alma_Object = new alma_api.Bib_Actions();
             Alma_Object.Host = hostname;

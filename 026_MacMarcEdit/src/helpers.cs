@@ -417,24 +417,31 @@ namespace Mac_MarcEdit
 		/// </summary>
 		public void SetSpecialUndo(frmMarcEditorController editor, int changes, string source, string result)
 		{
-			if (editor == null || changes <= 0) return;
-			if (!File.Exists(source) || !File.Exists(result)) return;
+			if (editor == null || changes <= 0 || !File.Exists(result)) return;
 			string before = source, after = result;
-			if (File.GetLastWriteTimeUtc(source) > File.GetLastWriteTimeUtc(result)) { before = result; after = source; }
-			string undo = GenerateTempFile();
-			File.Copy(before, undo, true);
-			editor.gTempSpecial = undo;
+			if (File.Exists(source) && File.GetLastWriteTimeUtc(source) > File.GetLastWriteTimeUtc(result)) { before = result; after = source; }
+			// a caller that deleted its copy first still gets the edit shown, without an undo point
+			if (File.Exists(before))
+			{
+				string undo = GenerateTempFile();
+				File.Copy(before, undo, true);
+				editor.gTempSpecial = undo;
+			}
 			editor.LoadFile(after, false, false, true);
+			UpdateModFile(editor, after);
 		}
 
 		/// <summary>
-		/// Saves the editor's unsaved changes into the given file; true when it did, so the caller
-		/// repages the document.
+		/// Makes a copy of the given file (the editor's whole text, just saved) the editor's mod file,
+		/// that its pages are read from; true when the editor is paged, so the caller repages the
+		/// document.
 		/// </summary>
 		public bool UpdateModFile(frmMarcEditorController editor, string sfile, object extra = null)
 		{
-			if (editor == null || !(editor.txt_change)) return false;
-			editor.SaveFile(sfile, false, false);
+			if (editor == null || editor.File_Positions.Count == 0 || !File.Exists(sfile)) return false;
+			string mod = GenerateTempFile();
+			File.Copy(sfile, mod, true);
+			editor.gModFile = mod;
 			return true;
 		}
 
@@ -491,9 +498,14 @@ namespace Mac_MarcEdit
 			{
 				using (var wc = new WebClient())
 				{
-					wc.Encoding = Encoding.UTF8;
 					wc.Headers[HttpRequestHeader.UserAgent] = "MarcEdit Mac " + clsGlobal.VERSION_NUMBER;
-					return wc.DownloadString(url);
+					byte[] b = wc.DownloadData(url);
+					// Text in its charset (UTF-8 when it reads as UTF-8); other data (a zip) as Windows-1252,
+					// whose characters the caller writes back byte for byte.
+					var m = System.Text.RegularExpressions.Regex.Match(wc.ResponseHeaders?[HttpResponseHeader.ContentType] ?? "", @"charset=([\w-]+)");
+					if (m.Success) return Encoding.GetEncoding(m.Groups[1].Value).GetString(b).TrimStart('\uFEFF');
+					try { return new UTF8Encoding(false, true).GetString(b).TrimStart('\uFEFF'); }
+					catch (DecoderFallbackException) { return Encoding.GetEncoding(1252).GetString(b); }
 				}
 			}
 			catch (Exception e) { return "Error: " + e.Message; }
@@ -524,7 +536,38 @@ namespace Mac_MarcEdit
 			return CreateMARCEngine().ReadMARCXMLStreamtoMnemonic(xml, null, false, out err) ?? "";
 		}
 
-		/// <summary>Asks each linked-data service of the rules file whether it answers; shows the result.</summary>
+		/// <summary>The address of an outside service: its entry in the services section of integrations.xml, else the given one.</summary>
+		public string ServiceURL(string name, string sDefault)
+		{
+			string v = "";
+			cxmlini.GetSettings(IntegrationConfigPath(), "services", name, sDefault, ref v);
+			return string.IsNullOrEmpty(v) ? sDefault : v;
+		}
+
+		/// <summary>The address on the host (scheme, host and port) that the services entry names, else as given.</summary>
+		public string ServiceHost(string name, string url)
+		{
+			string host = ServiceURL(name, "");
+			return host.Length == 0 ? url : host.TrimEnd('/') + new Uri(url).PathAndQuery;
+		}
+
+		/// <summary>A linked-data address on the linked_data_host setting (scheme, host and port) when config.xml holds one.</summary>
+		public string LinkedDataAddress(string uri)
+		{
+			string host = "";
+			cxmlini.GetSettings(XMLPath(), "settings", "linked_data_host", "", ref host);
+			return host.Length == 0 ? uri : host.TrimEnd('/') + new Uri(uri).PathAndQuery;
+		}
+
+		/// <summary>Points the linked-data label services at the linked_data_host setting.</summary>
+		public void SetLinkedDataHost()
+		{
+			var services = melinked_data.resolve_element.LabelServices;
+			foreach (var k in new List<melinked_data.resolve_element.LinkResolverService>(services.Keys))
+				services[k] = LinkedDataAddress(services[k]);
+		}
+
+		/// <summary>Asks each linked-data service of the rules file whether it answers (any HTTP answer); shows the result.</summary>
 		public void PingLinkedDataServers(NSWindow window)
 		{
 			var sb = new StringBuilder();
@@ -537,7 +580,10 @@ namespace Mac_MarcEdit
 				{
 					string uri = n.SelectSingleNode("uri")?.InnerText;
 					if (string.IsNullOrEmpty(uri)) continue;
-					sb.AppendLine(n.SelectSingleNode("name")?.InnerText + ": " + (GetURL(uri).StartsWith("Error") ? "unavailable" : "available"));
+					bool answers;
+					try { using (WebRequest.Create(LinkedDataAddress(uri)).GetResponse()) answers = true; }
+					catch (WebException e) { answers = e.Response != null; }
+					sb.AppendLine(n.SelectSingleNode("name")?.InnerText + ": " + (answers ? "available" : "unavailable"));
 				}
 			}
 			MessageBox(window, sb.Length > 0 ? sb.ToString() : "No linked data services are defined.", "Linked Data Services", false, false);
@@ -641,13 +687,13 @@ namespace Mac_MarcEdit
 			}
 		}
 
-		/// <summary>Deletes the plug-ins listed (one assembly name a line) in plugins/_remove.txt.</summary>
+		/// <summary>Deletes the plug-ins listed (assembly name, tab, path a line) in plugins/_remove.txt.</summary>
 		public void UnInstallPlugins()
 		{
 			string list = PluginPath() + "_remove.txt";
 			foreach (string line in File.ReadAllLines(list))
 			{
-				string name = line.Trim();
+				string name = line.Split('\t')[0].Trim();
 				if (name.Length == 0) continue;
 				foreach (string f in Directory.GetFiles(PluginPath(), name + ".*"))
 					try { File.Delete(f); } catch { }

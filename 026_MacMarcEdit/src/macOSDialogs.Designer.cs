@@ -586,7 +586,7 @@ namespace Mac_MarcEdit
                     //encode the password
                     if (!String.IsNullOrEmpty(password))
                     {
-                        cxmlini.SaveSettings(clsHelp.IntegrationConfigPath(), "integrations", ss + "password", clsHelp.Encrypt(password, "ENCRYPTION_KEY_PLACEHOLDER"));
+                        cxmlini.SaveSettings(clsHelp.IntegrationConfigPath(), "integrations", ss + "password", clsHelp.Encrypt(password, clsGlobal.Encryption_Key));
                     }
                 }
             }
@@ -608,7 +608,7 @@ namespace Mac_MarcEdit
 
             try
             {
-                var webRequest = System.Net.WebRequest.Create(@"https://help.example/software/marcedit7/rules/rules_version.txt") as HttpWebRequest;
+                var webRequest = System.Net.WebRequest.Create(clsHelp.ServiceURL("rules_url", @"https://help.example/software/marcedit7/rules/") + "rules_version.txt") as HttpWebRequest;
                 var response = webRequest.GetResponse();
                 var responseStream = response.GetResponseStream();
                 System.IO.StreamReader sr = new System.IO.StreamReader(responseStream, Encoding.GetEncoding(1252));
@@ -653,7 +653,7 @@ namespace Mac_MarcEdit
 
                         }
                     }
-                    string data = clsHelp.GetURL(@"https://help.example/software/marcedit7/rules/" + validationPath + ".zip");
+                    string data = clsHelp.GetURL(clsHelp.ServiceURL("rules_url", @"https://help.example/software/marcedit7/rules/") + validationPath + ".zip");
                     System.IO.File.WriteAllText(workingPath + validationPath + ".zip", data, Encoding.GetEncoding(1252));
                     
 

@@ -33,7 +33,8 @@ namespace AppKit
 		public bool Hidden { get; set; }
 		public string Identifier { get; set; }
 		public string ToolTip { get; set; }
-		public NSMenu Menu { get; set; }
+		/// <summary>The context menu (in place of the nib's, an empty one).</summary>
+		public NSMenu Menu { get; set; } = new NSMenu();
 		public List<NSView> Subviews { get; } = new List<NSView>();
 		public void AddSubview(NSView v) { Subviews.Add(v); }
 	}
@@ -644,7 +645,9 @@ namespace AppKit
 		public NSWindow(NSCoder coder) : base(coder) { }
 		public string Title { get; set; } = "";
 		public NSColor BackgroundColor { get; set; }
-		public bool IsVisible { get; set; }
+		bool visible;
+		/// <summary>Setting it on shows the window, as ordering it in would.</summary>
+		public bool IsVisible { get => visible; set { visible = value; if (value && !NSApplication.SharedApplication.Windows.Contains(this)) NSApplication.SharedApplication.Show(this); } }
 		public NSWindowDelegate Delegate { get; set; }
 		public NSView ContentView { get; set; } = new NSView();
 		public NSWindowController WindowController { get; internal set; }

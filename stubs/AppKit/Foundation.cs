@@ -197,15 +197,20 @@ namespace Foundation
 
 	public class NSBundle : NSObject
 	{
-		/// <summary>The program's bundle: its version is the entry assembly's version.</summary>
+		/// <summary>The program's bundle: the keys of Info.plist beside the program, else the entry assembly's version.</summary>
 		public static NSBundle MainBundle { get; } = new NSBundle();
 		public NSDictionary InfoDictionary { get; } = new NSDictionary();
 		NSBundle()
 		{
 			var a = System.Reflection.Assembly.GetEntryAssembly() ?? typeof(NSBundle).Assembly;
-			var v = a.GetName().Version.ToString();
-			InfoDictionary["CFBundleVersion"] = new NSString(v);
-			InfoDictionary["CFBundleShortVersionString"] = new NSString(v);
+			var v = a.GetName().Version;
+			InfoDictionary["CFBundleVersion"] = new NSString(v.Build.ToString());
+			InfoDictionary["CFBundleShortVersionString"] = new NSString(v.Major + "." + v.Minor);
+			string plist = System.IO.Path.Combine(BundlePath, "Info.plist");
+			if (!System.IO.File.Exists(plist)) return;
+			var keys = System.Xml.Linq.XDocument.Load(plist).Descendants("key");
+			foreach (var k in keys)
+				if (k.ElementsAfterSelf().FirstOrDefault()?.Name == "string") InfoDictionary[k.Value] = new NSString(k.ElementsAfterSelf().First().Value);
 		}
 		public string BundlePath => AppDomain.CurrentDomain.BaseDirectory;
 		public string ResourcePath => AppDomain.CurrentDomain.BaseDirectory;

@@ -69,7 +69,9 @@ namespace Mac_MarcEdit
 							if (line.Length < 7 || line[0] != '=') continue;
 							string tag = line.Substring(1, 3);
 							if (!all && !tags.Contains(tag)) continue;
-							pTag.Value = tag; pHead.Value = line.Substring(6); pRec.Value = rec;
+							// a heading is its subfields, from the first $ on (as the window shows and edits it)
+							string data = line.Substring(6);
+							pTag.Value = tag; pHead.Value = data.IndexOf('$') > -1 ? data.Substring(data.IndexOf('$')) : data; pRec.Value = rec;
 							cmd.ExecuteNonQuery();
 						}
 					}

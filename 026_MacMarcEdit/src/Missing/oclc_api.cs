@@ -15,12 +15,15 @@ namespace oclc_api
 		public string LastError { get; set; } = "";
 		public string LastResponseCode { get; set; } = "";
 
+		/// <summary>The address on the oclc_host setting (integrations.xml, services) when one is set.</summary>
+		protected static string OnHost(string url) { return new Mac_MarcEdit.helpers().ServiceHost("oclc_host", url); }
+
 		protected string Get(string url, string authorization = null, string accept = null)
 		{
 			LastError = "";
 			try
 			{
-				var req = (HttpWebRequest)WebRequest.Create(url);
+				var req = (HttpWebRequest)WebRequest.Create(OnHost(url));
 				if (SetProxy != null) req.Proxy = SetProxy;
 				if (authorization != null) req.Headers[HttpRequestHeader.Authorization] = authorization;
 				if (accept != null) req.Accept = accept;
@@ -105,7 +108,7 @@ namespace oclc_api
 			LastError = "";
 			try
 			{
-				var req = (HttpWebRequest)WebRequest.Create(url);
+				var req = (HttpWebRequest)WebRequest.Create(OnHost(url));
 				req.Method = method;
 				if (SetProxy != null) req.Proxy = SetProxy;
 				req.Headers[HttpRequestHeader.Authorization] = authorization;
