@@ -179,7 +179,7 @@ namespace Mac_MarcEdit
                             // Each record gets its own pair of temporary files, which are deleted
                             // after reading. A failed delete is ignored.
                             string sRecordXML = h.GenerateTempFile();
-                            StreamWriter recordWriter = new StreamWriter(sRecordXML, false, new UTF8Encoding(false));
+                            StreamWriter recordWriter = new StreamWriter(sRecordXML, false, Encoding.GetEncoding(1252));
                             recordWriter.Write(sConverted);
                             recordWriter.Close();
 

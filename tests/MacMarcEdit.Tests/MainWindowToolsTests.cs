@@ -577,6 +577,7 @@ namespace MacMarcEdit.Tests
 			mrk = Ed.Temp(".mrk");
 			typeof(AppDelegate).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "-s", back, "-d", mrk, "-break" } });
 			Assert.Equal(Tools.Fields(Ed.Data("records.mrk")).Take(4), Tools.Fields(mrk).Take(4));
+			Assert.Contains("=245  10$aDogs and café.", Tools.Fields(mrk));
 		}
 	}
 }
