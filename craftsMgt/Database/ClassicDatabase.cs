@@ -13,23 +13,29 @@ namespace craftsMgt.Database
         public string sqlConnectString { get; private set; }
 
         /// <summary>
-        /// The alias under which a table is opened; the generated wrappers call it.
+        /// The alias under which a table is opened; the generated wrappers call it. The reports name the
+        /// suppliers' product and discount groups LIEFERANTENWARENGRUPPEN.
         /// </summary>
         public string MapAlias(string bsAlias)
         {
-            return bsAlias;
+            return string.Equals(bsAlias, "LIEFERANTENWARENGRUPPEN", System.StringComparison.OrdinalIgnoreCase) ? "RabWaGruppen" : bsAlias;
         }
 
         public void Connect(string bsConnect)
         {
             sqlConnectString = bsConnect;
             m_Env.Connect(bsConnect);
+            // As on the SQL server, every table exists, so SQL queries find the ones no record opened.
+            string bsSql = System.IO.Path.Combine(craftsMgtTools.GetMainModulePath(), "sql");
+            if (System.IO.Directory.Exists(bsSql))
+                foreach (string bsFile in System.IO.Directory.GetFiles(bsSql, "*.ods"))
+                    m_Env.CreateTable(System.IO.Path.GetFileNameWithoutExtension(bsFile), bsFile);
         }
 
         public IsaRecord CreateRecord(string bsTable)
         {
             // The structure file "<alias>.ods" is found in the program's "sql" folder (beside "data").
-            if (!m_Env.TestTable(bsTable) && !m_Env.OpenTable(bsTable, System.IO.Path.Combine(craftsMgtTools.GetMainModulePath(), "data", bsTable + ".dbf")))
+            if (!m_Env.TestTable(bsTable) && !m_Env.OpenTable(bsTable, System.IO.Path.Combine(craftsMgtTools.GetMainModulePath(), "data", MapAlias(bsTable) + ".dbf")))
                 return null;
             return m_Env.CreateRecord(bsTable);
         }

@@ -20,10 +20,6 @@ namespace LanlaNix.Tests
         {
             Directory.CreateDirectory(Folder);
             Db.Connect("Data Source=" + Path.Combine(Folder, "crafts.db"));
-            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql"), "*.ods"))
-                Db.OpenTable(Path.GetFileNameWithoutExtension(file).ToUpperInvariant(), Path.ChangeExtension(file, ".dbf"));
-            // The supplier groups that the reports name LIEFERANTENWARENGRUPPEN are the table RabWaGruppen.
-            Db.OpenTable("LIEFERANTENWARENGRUPPEN", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sql", "RabWaGruppen.dbf"));
             TestData.Fill(this);
         }
 
