@@ -32,8 +32,9 @@ namespace Examples
                 }
                 catch (Exception ex)
                 {
-                    // Under Mono the start stops at the CNG key store (CngKey is not implemented there); past it, the
-                    // constructor ends in UIDispatcher, which needs WPF. What the plug-in registered stays with the host.
+                    // Under Mono the constructor's last step, UIDispatcher.InitializeUiDispatcher, cannot load WPF
+                    // (PresentationFramework) and throws; by then the container has started its services and registered
+                    // the cheque processor, menus and handlers, which stay with the host.
                     var cause = ex.InnerException ?? ex;
                     Console.WriteLine($"plug-in constructor: {cause.GetType().Name}: {cause.Message} {cause.StackTrace?.Split('\n')[0].Trim()}");
                 }

@@ -25,25 +25,13 @@ namespace Resto.Front.Api.ZatcaCashRegSA.Services.EncriptionManagement
         CngKey LocalCngKey => CngKey.Open(RsaKeyName, KSPProvider);
 
         /// <summary>
-        /// Opens the persisted key by name on every access.
+        /// Opens the persisted key by name on every access, creating it first only when none exists
+        /// (the key store is touched when a key is needed, not when the manager is built). It is
+        /// created without MachineKey, so it lives in the current user's store, and wrapped values
+        /// cannot be unwrapped under another Windows account.
         /// </summary>
-        RSACng RSAKey => new RSACng(LocalCngKey);
+        RSACng RSAKey => new RSACng(IsRsaKeyExists ? LocalCngKey : GenerateNewKey());
 
-        /// <summary>
-        /// Creates the RSA key only when none exists. It is created without MachineKey, so it lives
-        /// in the current user's store, and wrapped values cannot be unwrapped under another
-        /// Windows account.
-        /// </summary>
-        public CryptoKeyManager()
-        {
-            if (IsRsaKeyExists)
-            {
-                return;
-            }
-
-            GenerateNewKey();
-        }
-        
         CngKey GenerateNewKey()
         {
             var keyParams = new CngKeyCreationParameters
