@@ -94,7 +94,8 @@ namespace meedit60
 
 		/// <summary>
 		/// hOptions: RULESFILE (profile path; else the built-in one), LIMITCOLLECTION (one
-		/// vocabulary), AUTOSUBJECT (6XX with no source given are tried as lcsh). Writes sDest (or returns the text) and returns "" on failure.
+		/// vocabulary), AUTOSUBJECT (6XX with no source given are tried as lcsh), LCID (1XX/7XX with no
+		/// source given are tried as LC names). Writes sDest (or returns the text) and returns "" on failure.
 		/// </summary>
 		public string BuildLinks(string sSource, string sDest, Hashtable hOptions, bool isFile = true)
 		{
@@ -109,6 +110,7 @@ namespace meedit60
 				if (parent_Object != null && resolver.PublicProxy == null)
 					resolver.PublicProxy = parent_Object.PublicProxy;
 				bool auto = hOptions["AUTOSUBJECT"] is bool && (bool)hOptions["AUTOSUBJECT"];
+				bool lcid = hOptions["LCID"] is bool && (bool)hOptions["LCID"];
 				Encoding enc = parent_Object != null ? parent_Object.FileEncoding : new UTF8Encoding(false);
 				Hashtable cache = new Hashtable();
 
@@ -124,6 +126,8 @@ namespace meedit60
 						string vocab = fr.ind2[r[i].Substring(7, 1)] as string;
 						if (vocab == null && auto && r[i].StartsWith("=6"))
 							vocab = "lcsh";
+						if (vocab == null && lcid && (r[i].StartsWith("=1") || r[i].StartsWith("=7")))
+							vocab = "lcnaf";
 						LinkResolverService service = GetVocabService(vocab);
 						if (fr.special_instructions == processing_instructions.Names || fr.special_instructions == processing_instructions.NameConference)
 							service = service == LinkResolverService.None ? service : LinkResolverService.LCNames;

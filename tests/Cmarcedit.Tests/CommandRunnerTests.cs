@@ -124,6 +124,13 @@ namespace Cmarcedit.Tests
         }
 
         [Fact]
+        public void LinksTheMainEntryNamesWithLcid()
+        {
+            Run("-s", P("in.mrk"), "-d", P("names.mrk"), "-buildlinks", "-options", "lcid");
+            Assert.Contains("=100  1\\$aSmith, John,$d1900-1980.$0" + Web.Address + "/authorities/names/n79021164", File.ReadAllText(P("names.mrk")));
+        }
+
+        [Fact]
         public void ValidatesAgainstRulesStructureAndDuplicates()
         {
             string mrc = Mrc();
