@@ -37,7 +37,7 @@ namespace marcvalidator
 		/// Reads binary MARC into mnemonic-form lines ("=245  10$aTitle"); Latin-1 keeps each byte
 		/// one character, and UTF-8 records (leader 09 "a") are decoded as UTF-8.
 		/// </summary>
-		private static List<List<string>> ReadRecords(string src, bool isMARC)
+		internal static List<List<string>> ReadRecords(string src, bool isMARC)
 		{
 			List<List<string>> records = new List<List<string>>();
 			if (!isMARC)

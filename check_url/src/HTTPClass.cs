@@ -67,7 +67,7 @@ namespace check_url
 						w.WriteProcessingInstruction("xml-stylesheet", "type=\"text/xsl\" href=\"" + XSLT_PATH + "\"");
 					w.WriteStartElement("url_report");
 					w.WriteAttributeString("type", reportType.ToString());
-					foreach (List<string> rec in Records(mrk))
+					foreach (List<string> rec in marcvalidator.Validator.ReadRecords(mrk, false))
 					{
 						count++;
 						w.WriteStartElement("record");
@@ -126,26 +126,6 @@ namespace check_url
 			{
 				return (ex.InnerException ?? ex).Message;
 			}
-		}
-
-		private static List<List<string>> Records(string mrk)
-		{
-			List<List<string>> records = new List<List<string>>();
-			List<string> cur = new List<string>();
-			foreach (string l in File.ReadAllLines(mrk, Encoding.UTF8))
-			{
-				if (l.Trim().Length == 0 || l.ToUpper().StartsWith("=LDR"))
-				{
-					if (cur.Count > 0)
-						records.Add(cur);
-					cur = new List<string>();
-				}
-				if (l.Trim().Length > 0)
-					cur.Add(l);
-			}
-			if (cur.Count > 0)
-				records.Add(cur);
-			return records;
 		}
 
 		// "=245  10$aTitle :$bpart." gives "Title : part."
